@@ -47,7 +47,7 @@ namespace Syrenor.SqlSpec
                 
                 // Reformatting runs after FetchEverything, because only then do the "code"
                 // elements made by FixDdl and FetchChecks exist.
-                if (Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.DDL))
+                if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.DDL))
                 {
                     FormatCodeForAccess(xml);
                 }
@@ -56,7 +56,7 @@ namespace Syrenor.SqlSpec
                 // its "rows" child; zero or less turns this off.
                 if (this.sampleRowsTable > 0)
                 {
-                    OnProgress(new Syrenor.VisibleDatabase.ProgressEventArgs("Fetching sample rows", 1));
+                    OnProgress(new ProgressEventArgs("Fetching sample rows", 1));
                     try
                     {
                         FetchSampleRows(xml, conn);

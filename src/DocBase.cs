@@ -8,12 +8,6 @@ using System.Text;
 
 using Microsoft.SqlServer.Management.Smo;
 
-using Syrenor.Visible.Sql.DCL;
-using Syrenor.Visible.Sql.DDL;
-using Syrenor.Visible.Sql.DML;
-using Syrenor.Visible.Sql.DQL;
-using Syrenor.Visible.Sql.Internal;
-using Syrenor.Visible.Sql.Interface.DDL;
 using Syrenor.Visible;
 
 namespace Syrenor.SqlSpec

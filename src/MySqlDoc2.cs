@@ -1100,9 +1100,9 @@ to the directory where SqlSpec.exe is installed.";
 		/// </summary>
 		/// <param name="connectionStrings"></param>
 		/// <param name="delim"></param>
-		internal static List<Syrenor.Visible.DatabaseObject> GetAllObjects(string connectionStrings, char delim)
+		internal static List<DatabaseObject> GetAllObjects(string connectionStrings, char delim)
 		{
-            List<Syrenor.Visible.DatabaseObject> output = new List<Syrenor.Visible.DatabaseObject>();
+            List<DatabaseObject> output = new List<DatabaseObject>();
 			// An empty or null input returns an empty list. Otherwise each delimited entry is
 			// opened as its own connection, and all objects are gathered into one list.
 			if (string.IsNullOrEmpty(connectionStrings) == false)
@@ -1120,7 +1120,7 @@ to the directory where SqlSpec.exe is installed.";
 						{
 							while(r.Read())
 							{
-                                output.Add(new Syrenor.Visible.DatabaseObject(Platform.MySQL, server, db, r.GetString(0), r.GetString(1)));
+                                output.Add(new DatabaseObject(Platform.MySQL, server, db, r.GetString(0), r.GetString(1)));
 							}
 						}
 					}

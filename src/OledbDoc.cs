@@ -31,7 +31,7 @@ namespace Syrenor.SqlSpec
             maxCharsForSampleRowCell,
             parseXmlComments,
             omitSystemObjects,
-            Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Permission),   // includePermission
+            Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Permission),   // includePermission
             whatsNewHours,
             detail,
             sampleSortOrder,
@@ -110,9 +110,9 @@ namespace Syrenor.SqlSpec
                 LogException("Failed to fetch types.", e);
             }
 
-            if (Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Table))
+            if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Table))
             {
-                OnProgress(new Syrenor.VisibleDatabase.ProgressEventArgs("Fetching tables", 1));
+                OnProgress(new ProgressEventArgs("Fetching tables", 1));
                 try
                 {
                     FetchTables(xml, c);
@@ -123,9 +123,9 @@ namespace Syrenor.SqlSpec
                 }
             }
 
-            if (Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.View))
+            if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.View))
             {
-                OnProgress(new Syrenor.VisibleDatabase.ProgressEventArgs("Fetching views", 1));
+                OnProgress(new ProgressEventArgs("Fetching views", 1));
                 try
                 {
                     FetchViews(xml, c);
@@ -136,9 +136,9 @@ namespace Syrenor.SqlSpec
                 }
             }
 
-            if (Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Procedure))
+            if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Procedure))
             {
-                OnProgress(new Syrenor.VisibleDatabase.ProgressEventArgs("Fetching procedures", 1));
+                OnProgress(new ProgressEventArgs("Fetching procedures", 1));
                 try
                 {
                     FetchProcedures(xml, c);
@@ -149,9 +149,9 @@ namespace Syrenor.SqlSpec
                 }
             }
 
-            if (Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Constraint))
+            if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Constraint))
             {
-                OnProgress(new Syrenor.VisibleDatabase.ProgressEventArgs("Fetching constraints", 1));
+                OnProgress(new ProgressEventArgs("Fetching constraints", 1));
                 try
                 {
                     FetchChecks(xml, c);
@@ -162,9 +162,9 @@ namespace Syrenor.SqlSpec
                 }
             }
 
-            if (Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.ForeignKey))
+            if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.ForeignKey))
             {
-                OnProgress(new Syrenor.VisibleDatabase.ProgressEventArgs("Fetching foreign keys", 1));
+                OnProgress(new ProgressEventArgs("Fetching foreign keys", 1));
                 try
                 {
                     FetchGeneral(OleDbSchemaGuid.Referential_Constraints, "referential_constraint", xml, c);
@@ -180,12 +180,12 @@ namespace Syrenor.SqlSpec
             FixDdl(xml);
 
             // Dependency matching by regular expression is skipped for Access.
-            if (this.platform != Platform.Access && Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Dependency))
+            if (this.platform != Platform.Access && Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Dependency))
             {
-                OnProgress(new Syrenor.VisibleDatabase.ProgressEventArgs("Fetching dependencies", 1));
+                OnProgress(new ProgressEventArgs("Fetching dependencies", 1));
                 try
                 {
-                    VisibleDatabase.Util.FetchDependenciesUsingRegularExpressions(xml, null, this.platform);
+                    Util.FetchDependenciesUsingRegularExpressions(xml, null, this.platform);
                 }
                 catch (Exception e)
                 {
@@ -272,7 +272,7 @@ namespace Syrenor.SqlSpec
                                     {
                                         value = value.Substring(0, maxCharsForSampleRowCell) + "...";
                                     }
-                                    col.SetAttribute("value", VisibleDatabase.Util.ReplaceInvalidChars(value));
+                                    col.SetAttribute("value", Util.ReplaceInvalidChars(value));
                                     row.AppendChild(col);
                                 }
                                 rows.AppendChild(row);
@@ -284,7 +284,7 @@ namespace Syrenor.SqlSpec
                     {
                         // A failing table is reported through progress and skipped; the other
                         // tables still get their rows.
-                        OnProgress(new Syrenor.VisibleDatabase.ProgressEventArgs(string.Format("Unable to fetch sample rows for {0}, Error: {1}", tableName, e.Message), 10));
+                        OnProgress(new ProgressEventArgs(string.Format("Unable to fetch sample rows for {0}, Error: {1}", tableName, e.Message), 10));
                     }       
                 }
             }
@@ -444,7 +444,7 @@ namespace Syrenor.SqlSpec
                 foreach (DataRow dr in dt.Rows)
                 {
                     XmlElement elem = xml.CreateElement(elementName);
-                    Syrenor.VisibleDatabase.Util.SetAttributes(dt, dr, elem);
+                    Util.SetAttributes(dt, dr, elem);
                     xml.DocumentElement.AppendChild(elem);
                 }
             }
@@ -465,10 +465,10 @@ namespace Syrenor.SqlSpec
                 foreach (DataRow dr in dbSchemaTable.Rows)
                 {
                     XmlElement elem = xml.CreateElement("constraint");
-                    Syrenor.VisibleDatabase.Util.SetAttributes(dbSchemaTable, dr, elem);
+                    Util.SetAttributes(dbSchemaTable, dr, elem);
                     elem.SetAttribute("isForeignKey", "1");
                     elem.SetAttribute("type", "FOREIGN KEY");
-                    XmlNode parent = xml.SelectSingleNode(string.Format("/database/table[@xtype='U' and @name={0}]", Syrenor.VisibleDatabase.Util.FixStringForXpathAttribute(elem.GetAttribute("parent"))));
+                    XmlNode parent = xml.SelectSingleNode(string.Format("/database/table[@xtype='U' and @name={0}]", Util.FixStringForXpathAttribute(elem.GetAttribute("parent"))));
                     if (parent != null)
                     {
                         parent.AppendChild(elem);
@@ -476,7 +476,7 @@ namespace Syrenor.SqlSpec
                         string fkComment = elem.GetAttribute("comment");
                         if (!string.IsNullOrEmpty(fkComment))
                         {
-                            Syrenor.VisibleDatabase.Util.AddExtendedProperty(xml, fkComment, elem.GetAttribute("name"), "CONSTRAINT", tablename);
+                            Util.AddExtendedProperty(xml, fkComment, elem.GetAttribute("name"), "CONSTRAINT", tablename);
                         }
                     }
                 }
@@ -494,13 +494,13 @@ namespace Syrenor.SqlSpec
             {
                 XmlElement elem = xml.CreateElement(platform == Platform.Access ? "table" : "procedure");
                 elem.SetAttribute("xtype", platform == Platform.Access ? "V" : "P");
-                Syrenor.VisibleDatabase.Util.SetAttributes(dbSchemaTable, dr, elem);
+                Util.SetAttributes(dbSchemaTable, dr, elem);
 
                 string comment = elem.GetAttribute("comment");
                 string name = elem.GetAttribute("name");
                 if (!string.IsNullOrEmpty(comment))
                 {
-                    Syrenor.VisibleDatabase.Util.AddExtendedProperty(xml, comment, name, platform == Platform.Access ? "VIEW" : "PROCEDURE", null);
+                    Util.AddExtendedProperty(xml, comment, name, platform == Platform.Access ? "VIEW" : "PROCEDURE", null);
                 }
 
                 xml.DocumentElement.AppendChild(elem);
@@ -511,13 +511,13 @@ namespace Syrenor.SqlSpec
                 foreach (DataRow dr2 in dbSchemaTable2.Rows)
                 {
                     XmlElement elem2 = xml.CreateElement("column");
-                    Syrenor.VisibleDatabase.Util.SetAttributes(dbSchemaTable2, dr2, elem2);
+                    Util.SetAttributes(dbSchemaTable2, dr2, elem2);
                     elem.AppendChild(elem2);
 
                     comment = elem2.GetAttribute("comment");
                     if (!string.IsNullOrEmpty(comment))
                     {
-                        Syrenor.VisibleDatabase.Util.AddExtendedProperty(xml, comment, elem2.GetAttribute("name"), "COLUMN", name);
+                        Util.AddExtendedProperty(xml, comment, elem2.GetAttribute("name"), "COLUMN", name);
                     }
                 }
             }
@@ -530,26 +530,26 @@ namespace Syrenor.SqlSpec
             {
                 XmlElement elem = xml.CreateElement("table");
                 elem.SetAttribute("xtype", "V");
-                Syrenor.VisibleDatabase.Util.SetAttributes(dbSchemaTable, dr, elem);
+                Util.SetAttributes(dbSchemaTable, dr, elem);
 
                 string comment = elem.GetAttribute("comment");
                 string name = elem.GetAttribute("name");
                 if (!string.IsNullOrEmpty(comment))
                 {
-                    Syrenor.VisibleDatabase.Util.AddExtendedProperty(xml, comment, name, "VIEW", null);
+                    Util.AddExtendedProperty(xml, comment, name, "VIEW", null);
                 }
 
                 DataTable dbSchemaTable2 = GetOleDbSchemaTableWrapper(connection, OleDbSchemaGuid.Columns, new string[]{null,null,name,null});
                 foreach (DataRow dr2 in dbSchemaTable2.Rows)
                 {
                     XmlElement elem2 = xml.CreateElement("column");
-                    Syrenor.VisibleDatabase.Util.SetAttributes(dbSchemaTable2, dr2, elem2);
+                    Util.SetAttributes(dbSchemaTable2, dr2, elem2);
                     elem.AppendChild(elem2);
 
                     comment = elem2.GetAttribute("comment");
                     if (!string.IsNullOrEmpty(comment))
                     {
-                        Syrenor.VisibleDatabase.Util.AddExtendedProperty(xml, comment, elem2.GetAttribute("name"), "COLUMN", name);
+                        Util.AddExtendedProperty(xml, comment, elem2.GetAttribute("name"), "COLUMN", name);
                     }
                 }
                 xml.DocumentElement.AppendChild(elem);
@@ -565,13 +565,13 @@ namespace Syrenor.SqlSpec
             {
                 XmlElement elem = xml.CreateElement("table");
                 elem.SetAttribute("xtype", "U");
-                Syrenor.VisibleDatabase.Util.SetAttributes(dbSchemaTable, dr, elem);
+                Util.SetAttributes(dbSchemaTable, dr, elem);
 
                 string comment = elem.GetAttribute("comment");
                 string name = elem.GetAttribute("name");
                 if (!string.IsNullOrEmpty(comment))
                 {
-                    Syrenor.VisibleDatabase.Util.AddExtendedProperty(xml, comment, name, "TABLE", null);
+                    Util.AddExtendedProperty(xml, comment, name, "TABLE", null);
                 }
 
                 // Columns are looked up by the raw TABLE_NAME value of the row rather than the
@@ -580,17 +580,17 @@ namespace Syrenor.SqlSpec
                 foreach (DataRow dr2 in dbSchemaTable2.Rows)
                 {
                     XmlElement elem2 = xml.CreateElement("column");
-                    Syrenor.VisibleDatabase.Util.SetAttributes(dbSchemaTable2, dr2, elem2);
+                    Util.SetAttributes(dbSchemaTable2, dr2, elem2);
                     elem.AppendChild(elem2);
                     
                     comment = elem2.GetAttribute("comment");
                     if (!string.IsNullOrEmpty(comment))
                     {
-                        Syrenor.VisibleDatabase.Util.AddExtendedProperty(xml, comment, elem2.GetAttribute("name"), "COLUMN", name);
+                        Util.AddExtendedProperty(xml, comment, elem2.GetAttribute("name"), "COLUMN", name);
                     }
                 }
  
-                if (Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Index))
+                if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Index))
                 {
                     string server = xml.DocumentElement.GetAttribute("server");
                     string dbName = xml.DocumentElement.GetAttribute("name");
@@ -600,7 +600,7 @@ namespace Syrenor.SqlSpec
                     {
                         XmlElement elem3 = xml.CreateElement("index");
                         elem3.SetAttribute("xtype", "INDEX");
-                        Syrenor.VisibleDatabase.Util.SetAttributes(dbSchemaTable3, dr3, elem3);
+                        Util.SetAttributes(dbSchemaTable3, dr3, elem3);
 
                         // Index names are qualified with the table name, as in
                         // "Orders.PrimaryKey", so they stay unique across tables.
@@ -609,17 +609,17 @@ namespace Syrenor.SqlSpec
                         elem3.SetAttribute("name", indexName);
                         // The index rowset has one row per indexed column, so a multi-column index
                         // would otherwise be added once per column.
-                        if (elem.SelectSingleNode(string.Format("index[@name={0}]", Syrenor.VisibleDatabase.Util.FixStringForXpathAttribute(indexName))) == null)
+                        if (elem.SelectSingleNode(string.Format("index[@name={0}]", Util.FixStringForXpathAttribute(indexName))) == null)
                         {
                             elem.AppendChild(elem3);
 
                             comment = elem3.GetAttribute("comment");
                             if (!string.IsNullOrEmpty(comment))
                             {
-                                Syrenor.VisibleDatabase.Util.AddExtendedProperty(xml, comment, elem3.GetAttribute("name"), "INDEX", name);
+                                Util.AddExtendedProperty(xml, comment, elem3.GetAttribute("name"), "INDEX", name);
                             }
 
-                            Syrenor.VisibleDatabase.Util.AddDependency(xml, platform, server, dbName, name, "U", platform, server, dbName, indexName, "INDEX");
+                            Util.AddDependency(xml, platform, server, dbName, name, "U", platform, server, dbName, indexName, "INDEX");
                         }
                     }
                 }
@@ -628,11 +628,11 @@ namespace Syrenor.SqlSpec
             }
             // These run only after every table has been added to the document, because both look
             // their parent table up in it.
-            if (Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.ForeignKey))
+            if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.ForeignKey))
             {
                 FetchForeignKeys(xml, connection);
             }
-            if (Syrenor.VisibleDatabase.Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Index))
+            if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Index))
             {
                 FetchIndexColumns(xml, connection);
             }
@@ -654,7 +654,7 @@ namespace Syrenor.SqlSpec
                     string ordinalPos = dr["ORDINAL_POSITION"].ToString();
                     bool isPrimaryKey = Convert.ToBoolean(dr["PRIMARY_KEY"]);
                     bool isUnique = Convert.ToBoolean(dr["UNIQUE"]);
-                    XmlNode parent = xml.SelectSingleNode(string.Format("/database/table[@xtype='U' and @name={0}]/index[@name={1}]", Syrenor.VisibleDatabase.Util.FixStringForXpathAttribute(tableName), Syrenor.VisibleDatabase.Util.FixStringForXpathAttribute(tableName + '.' + indexName)));
+                    XmlNode parent = xml.SelectSingleNode(string.Format("/database/table[@xtype='U' and @name={0}]/index[@name={1}]", Util.FixStringForXpathAttribute(tableName), Util.FixStringForXpathAttribute(tableName + '.' + indexName)));
                     if (parent != null)
                     {
                         XmlElement elem = xml.CreateElement("column");
@@ -712,7 +712,7 @@ namespace Syrenor.SqlSpec
                 {
                     // table name
                     string s = sa[0];
-                    XmlNode parent = xml.SelectSingleNode(string.Format("/database/table[@xtype='U' and @name={0}]", Syrenor.VisibleDatabase.Util.FixStringForXpathAttribute(s)));
+                    XmlNode parent = xml.SelectSingleNode(string.Format("/database/table[@xtype='U' and @name={0}]", Util.FixStringForXpathAttribute(s)));
                     if (parent != null)
                     {
                         string constraintColName = sa[1];
@@ -729,7 +729,7 @@ namespace Syrenor.SqlSpec
                         string checkComment = dr[4].ToString();
                         if (!string.IsNullOrEmpty(checkComment))
                         {
-                            Syrenor.VisibleDatabase.Util.AddExtendedProperty(xml, checkComment, name, "CONSTRAINT", s);
+                            Util.AddExtendedProperty(xml, checkComment, name, "CONSTRAINT", s);
                         }
 
                         parent.AppendChild(versionInfo2);

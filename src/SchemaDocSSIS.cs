@@ -1,5 +1,4 @@
 using System;
-using Syrenor.NetPackage;
 using Syrenor.Visible;
 using System.Xml;
 using System.IO;

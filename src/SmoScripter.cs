@@ -13,7 +13,6 @@ namespace Syrenor.SqlSpec
 	using Microsoft.SqlServer.Management.Smo;
     using Syrenor.Visible;
 
-    using Util = Syrenor.SqlSpec.Util;
 	
 	#endregion
 
@@ -121,7 +120,7 @@ namespace Syrenor.SqlSpec
         {
             // The connection is disposed when this block exits, including on the return at the
             // end, so every SMO call that reaches the server must finish inside it.
-            using (SqlConnection conn = new SqlConnection(this.connectionString))
+            using (Microsoft.Data.SqlClient.SqlConnection conn = new Microsoft.Data.SqlClient.SqlConnection(this.connectionString))
             {
                 // Connect to the instance of SQL Server.
                 ServerConnection serverConnection = new ServerConnection(conn);

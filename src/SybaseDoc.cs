@@ -403,7 +403,7 @@ group by si.name,si.id
                 {
                     cmd.CommandType = CommandType.Text;
                     //yield database props //sp_helpdb
-                    this.OnProgress(new Visible.Progress.ProgressEventArgs("Fetching server properties", 1));
+                    this.OnProgress(new ProgressEventArgs("Fetching server properties", 1));
                     try
                     {
                         // Must run first: it sets the version number that chooses between the size
@@ -416,7 +416,7 @@ group by si.name,si.id
                     }
 
                     //yield userobjects
-                    this.OnProgress(new Visible.Progress.ProgressEventArgs("Fetching objects", 5));
+                    this.OnProgress(new ProgressEventArgs("Fetching objects", 5));
                     try
                     {
                         FetchObjects(cmd, xml);
@@ -429,7 +429,7 @@ group by si.name,si.id
                     // yield table structure if specified
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Table) || Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.View))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching columns", 15));
+                        OnProgress(new ProgressEventArgs("Fetching columns", 15));
                         try
                         {
                             FetchColumns(cmd, xml);
@@ -443,7 +443,7 @@ group by si.name,si.id
                     //yield parameter info if specified //sp_sproc_cols 
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Procedure) || Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Function))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching parameters", 20));
+                        OnProgress(new ProgressEventArgs("Fetching parameters", 20));
                         try
                         {
                             FetchParameters(cmd, xml);
@@ -457,7 +457,7 @@ group by si.name,si.id
                     //yield foreignkey info if specified
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.ForeignKey))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching foreign keys", 20));
+                        OnProgress(new ProgressEventArgs("Fetching foreign keys", 20));
                         try
                         {
                             FetchForeignKeys(cmd, xml);
@@ -471,7 +471,7 @@ group by si.name,si.id
                     //yield check constraints if specified
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Constraint))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching check constraints", 20));
+                        OnProgress(new ProgressEventArgs("Fetching check constraints", 20));
                         try
                         {
                             FetchCheckConstraints(cmd, xml);
@@ -486,7 +486,7 @@ group by si.name,si.id
                     //yield default info if specified
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Default))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching defaults", 20));
+                        OnProgress(new ProgressEventArgs("Fetching defaults", 20));
                         try
                         {
                             FetchDefaults(cmd, xml);
@@ -500,7 +500,7 @@ group by si.name,si.id
                     //yield trigger info if specified
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Trigger))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching triggers", 50));
+                        OnProgress(new ProgressEventArgs("Fetching triggers", 50));
                         try
                         {
                             FetchTriggers(cmd, xml);
@@ -514,7 +514,7 @@ group by si.name,si.id
                     //yield sp_helpjava
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Package))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching packages", 60));
+                        OnProgress(new ProgressEventArgs("Fetching packages", 60));
                         try
                         {
                             FetchPackages(cmd, xml);
@@ -527,7 +527,7 @@ group by si.name,si.id
 
                     if (parseXmlComments || Util.ShouldFetchDDL(detail, platform))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching DDL", 65));
+                        OnProgress(new ProgressEventArgs("Fetching DDL", 65));
                         try
                         {
                             // Runs before index fetching and the XML-comment parsing, so stored
@@ -544,7 +544,7 @@ group by si.name,si.id
                     //yield indexes if specified
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Index))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching indexes", 25));
+                        OnProgress(new ProgressEventArgs("Fetching indexes", 25));
                         try
                         {
                             // Runs after columns, because index details look up tables by name and
@@ -560,7 +560,7 @@ group by si.name,si.id
                     //yield types if specified
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.UserDefinedType))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching types", 30));
+                        OnProgress(new ProgressEventArgs("Fetching types", 30));
                         try
                         {
                             FetchTypes(cmd, xml);
@@ -574,7 +574,7 @@ group by si.name,si.id
                     // parse xml comments if specified
                     if (this.parseXmlComments)
                     {
-                        this.OnProgress(new Visible.Progress.ProgressEventArgs("Parsing xml comments", 67));
+                        this.OnProgress(new ProgressEventArgs("Parsing xml comments", 67));
                         // Not wrapped in a try block, so an exception here stops the whole build.
                         Syrenor.SqlSpec.DatabaseSpecGenerator.DoParseXmlComments(xml);
                     }
@@ -582,7 +582,7 @@ group by si.name,si.id
                     //yield rows
                     if (sampleRowsTable > 0)
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching sample rows", 70));
+                        OnProgress(new ProgressEventArgs("Fetching sample rows", 70));
                         try
                         {
                             FetchSampleRows(cmd, xml);
@@ -608,7 +608,7 @@ group by si.name,si.id
                     //yield dependencies if specified
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Dependency))
                     {
-                        OnProgress(new Visible.Progress.ProgressEventArgs("Fetching dependencies", 75));
+                        OnProgress(new ProgressEventArgs("Fetching dependencies", 75));
                         try
                         {
                             // Runs after types, triggers and indexes, because the extra dependency
@@ -628,12 +628,12 @@ group by si.name,si.id
                             DdlXPath.Add("V", "/database/table[@xtype='V']/code");
                             DdlXPath.Add("P", "/database/procedure[@xtype='P']/code");
                             DdlXPath.Add("FN", "/database/procedure[@xtype='FN']/code");
-                            OnProgress(new Visible.Progress.ProgressEventArgs("Parsing DDL for dependencies", 75));
+                            OnProgress(new ProgressEventArgs("Parsing DDL for dependencies", 75));
                             Syrenor.SqlSpec.Util.FetchDependenciesUsingRegularExpressions(xml, DdlXPath, this.platform);
                         }
                     }
 
-                    OnProgress(new Visible.Progress.ProgressEventArgs("Fetching comments", 80));
+                    OnProgress(new ProgressEventArgs("Fetching comments", 80));
                     try
                     {
                         FetchExtendedProperties(cmd, xml);
@@ -792,7 +792,7 @@ group by si.name,si.id
                 }
                 catch (Exception ex)
                 {
-                    OnProgress(new Visible.Progress.ProgressEventArgs(string.Format("Unable to fetch sample rows for {0}, Error: {1}", tableName, ex.Message), 10));
+                    OnProgress(new ProgressEventArgs(string.Format("Unable to fetch sample rows for {0}, Error: {1}", tableName, ex.Message), 10));
                 }
             }
         }

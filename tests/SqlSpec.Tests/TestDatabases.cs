@@ -1,0 +1,57 @@
+using System;
+using System.Data.Odbc;
+
+namespace Syrenor.SqlSpec.Tests
+{
+    /// <summary>
+    /// The local servers that the tests use, as .ci/run and the README's test command start them.
+    /// SQLSPEC_PG_* and SQLSPEC_MY_* point elsewhere when set.
+    /// </summary>
+    internal static class TestDatabases
+    {
+        internal static string PgHost { get { return Env("SQLSPEC_PG_HOST", "localhost"); } }
+        internal static string PgUser { get { return Env("SQLSPEC_PG_USER", "sqlspec"); } }
+        internal static string PgPassword { get { return Env("SQLSPEC_PG_PASSWORD", "sqlspec"); } }
+
+        /// <summary>
+        /// An ODBC connection string to a PostgreSQL database, in the form that
+        /// ConnectionBrowserPostgreSQL builds.
+        /// </summary>
+        internal static string PgConnectionString(string database)
+        {
+            return string.Format("Driver={{PostgreSQL UNICODE}};Server={0};Port=5432;Database={1};Uid={2};Pwd={3};", PgHost, database, PgUser, PgPassword);
+        }
+
+        /// <summary>
+        /// Creates (again) a PostgreSQL database and runs the given statements in it.
+        /// </summary>
+        internal static string CreatePgDatabase(string name, params string[] statements)
+        {
+            using (OdbcConnection c = new OdbcConnection(PgConnectionString("postgres")))
+            {
+                c.Open();
+                Execute(c, "DROP DATABASE IF EXISTS " + name);
+                Execute(c, "CREATE DATABASE " + name);
+            }
+            using (OdbcConnection c = new OdbcConnection(PgConnectionString(name)))
+            {
+                c.Open();
+                foreach (string s in statements)
+                    Execute(c, s);
+            }
+            return PgConnectionString(name);
+        }
+
+        private static void Execute(OdbcConnection c, string sql)
+        {
+            using (OdbcCommand cmd = new OdbcCommand(sql, c))
+                cmd.ExecuteNonQuery();
+        }
+
+        private static string Env(string name, string fallback)
+        {
+            string v = Environment.GetEnvironmentVariable(name);
+            return string.IsNullOrEmpty(v) ? fallback : v;
+        }
+    }
+}
