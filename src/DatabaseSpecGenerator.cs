@@ -5,7 +5,12 @@ using Syrenor.Visible;
 
 namespace Syrenor.SqlSpec
 {
-    internal class DatabaseSpecGenerator
+    /// <summary>
+    /// The engine: collects the sources, runs a documenter for each into one XML file per
+    /// database (this file), then writes the documentation from those files
+    /// (DatabaseSpecGenerator.Html.cs).
+    /// </summary>
+    internal partial class DatabaseSpecGenerator
     {
         public event ProgressEventHandler Progress;
 
@@ -13,8 +18,21 @@ namespace Syrenor.SqlSpec
         {
         }
 
-        public string ChmFilePath { get { return string.Empty; } }
-        public string HtmlFilePath { get { return string.Empty; } }
+        /// <summary>
+        /// The project file's SqlSpec element, the external objects and the exclusions, under
+        /// the root configInfo; handed to every documenter and to the page writer.
+        /// </summary>
+        private XmlDocument configInfo;
+        /// <summary>
+        /// The full path of each database XML file saved by the first stage, in the order the
+        /// sources were added.
+        /// </summary>
+        private List<string> databaseXmlPaths = new List<string>();
+        private string chmFilePath = string.Empty;
+        private string htmlFilePath = string.Empty;
+
+        public string ChmFilePath { get { return chmFilePath; } }
+        public string HtmlFilePath { get { return htmlFilePath; } }
         public List<DatabaseObject> Excluded { get { return excluded; } }
         public List<string> PropertyFilter { get { return propertyFilter; } }
         private List<DatabaseObject> excluded = new List<DatabaseObject>();
@@ -270,6 +288,19 @@ namespace Syrenor.SqlSpec
         public void GenerateSpec()
         {
             throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// The second stage: the pages, tree, diagrams and CHM made from databaseXmlPaths.
+        /// </summary>
+        partial void GenerateDocumentation();
+
+        private void OnProgress(ProgressEventArgs e)
+        {
+            if (Progress != null)
+            {
+                Progress(this, e);
+            }
         }
 
         public static void DoParseXmlComments(XmlDocument xml)
