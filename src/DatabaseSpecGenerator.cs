@@ -295,6 +295,17 @@ namespace Syrenor.SqlSpec
         /// </summary>
         partial void GenerateDocumentation();
 
+        /// <summary>
+        /// Writes every page of one database folder from its saved XML file
+        /// (DatabaseSpecGenerator.Pages.cs).
+        /// </summary>
+        partial void WriteDatabasePages(string databaseXmlPath);
+
+        /// <summary>
+        /// Writes the pages of the external objects held in configInfo.
+        /// </summary>
+        partial void WriteExternalObjectPages();
+
         private void OnProgress(ProgressEventArgs e)
         {
             if (Progress != null)
