@@ -460,7 +460,7 @@ select
     ,case when p.type in ('R', 'A') then 'ROLE' else 'USER' end as xtype
     ,p.type_desc as type
     ,p.default_schema_name as defaultSchema
-    ,suser_sname(p.sid) as login
+    ,suser_sname(p.sid) as [login]
     ,convert(nvarchar(50), p.create_date, @dateFormat) as created
     ,convert(nvarchar(50), p.modify_date, @dateFormat) as modified
 from sys.database_principals p
@@ -1050,34 +1050,27 @@ order by e.name";
             {
                 while (r.Read())
                 {
-                    string name = r.GetString(0), xtype = r.GetString(1), dependentName = r.GetString(2), dependentType = r.GetString(3);
-                    if (IsObjectExcluded(name, xtype, DatabaseName, ServerName) || IsObjectExcluded(dependentName, dependentType, DatabaseName, ServerName))
-                        continue;
-                    Util.AddDependency(xml, platform, ServerName, DatabaseName, name, xtype, platform, ServerName, DatabaseName, dependentName, dependentType);
+                    AddDependency(xml, r.GetString(0), r.GetString(1), r.GetString(2), r.GetString(3));
                 }
             }
 
             foreach (XmlElement udt in xml.SelectNodes("/database/userDefinedType"))
             {
                 foreach (XmlElement table in xml.SelectNodes(string.Format("/database/table[column[@type={0}]]", Util.FixStringForXpathAttribute(udt.GetAttribute("name")))))
-                    Util.AddDependency(xml, platform, ServerName, DatabaseName, udt.GetAttribute("name"), "UDT", platform, ServerName, DatabaseName, table.GetAttribute("name"), table.GetAttribute("xtype"));
+                    AddDependency(xml, udt.GetAttribute("name"), "UDT", table.GetAttribute("name"), table.GetAttribute("xtype"));
             }
 
             foreach (XmlElement e in xml.SelectNodes("/database/table/trigger | /database/table/index"))
             {
                 XmlElement table = (XmlElement)e.ParentNode;
-                Util.AddDependency(xml, platform, ServerName, DatabaseName, table.GetAttribute("name"), table.GetAttribute("xtype"), platform, ServerName, DatabaseName, e.GetAttribute("name"), e.GetAttribute("xtype"));
+                AddDependency(xml, table.GetAttribute("name"), table.GetAttribute("xtype"), e.GetAttribute("name"), e.GetAttribute("xtype"));
             }
 
             if (GetDetail(DocumentDetail.ParseDdlForDependency))
             {
-                Dictionary<string, string> ddlXPath = new Dictionary<string, string>();
-                ddlXPath.Add("V", "/database/table[@xtype='V']/code");
-                ddlXPath.Add("P", "/database/procedure[@xtype='P']/code");
-                ddlXPath.Add("FN", "/database/procedure[@xtype='FN' or @xtype='IF' or @xtype='TF']/code");
-                ddlXPath.Add("TR", "/database/table/trigger[@xtype='TR']/code");
                 OnProgress(new ProgressEventArgs("Parsing DDL for dependencies", 75));
-                Util.FetchDependenciesUsingRegularExpressions(xml, ddlXPath, platform);
+                // No XPaths: the code of views, procedures, functions and triggers is parsed.
+                Util.FetchDependenciesUsingRegularExpressions(xml, null, platform);
             }
         }
 
