@@ -823,7 +823,7 @@ order by e.name";
                         xml.DocumentElement.AppendChild(property);
                     }
                 }
-                FetchRows(c, xml, null, configurationQuery, "configuration");
+                FetchRows(c, xml, null, configurationQuery, "serverConfiguration");
                 FetchRows(c, xml, null, databasesQuery, "serverDatabase");
             });
             Step("Fetching logins", 3, GetDetail(DocumentDetail.Login), () => FetchRows(c, xml, null, loginsQuery, "login"));
