@@ -1,0 +1,40 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Web.Services;
+using System.Web.Services.Protocols;
+using System.Xml.Serialization;
+namespace Syrenor.SqlSpec.ReportService2005 {
+ 
+[System.CodeDom.Compiler.GeneratedCode("System.Web.Services", "4.0.30319.1")]
+[System.Serializable]
+[System.Diagnostics.DebuggerStepThrough]
+[System.ComponentModel.DesignerCategory("code")]
+[System.Xml.Serialization.XmlType(Namespace="http://schemas.microsoft.com/sqlserver/2005/06/30/reporting/reportingservices")]
+public partial class DataSourceDefinition {
+
+    private string extensionField;
+
+    private string connectStringField;
+
+    /// <remarks/>
+    public string Extension {
+        get {
+            return this.extensionField;
+        }
+        set {
+            this.extensionField = value;
+        }
+    }
+
+    /// <remarks/>
+    public string ConnectString {
+        get {
+            return this.connectStringField;
+        }
+        set {
+            this.connectStringField = value;
+        }
+    }
+}
+}
