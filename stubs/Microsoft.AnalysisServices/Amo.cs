@@ -1,7 +1,7 @@
 // Stands in for the Analysis Management Objects (assembly Microsoft.AnalysisServices, AMO).
 // Written from the callers in src/AnalysisServerDoc.cs. No Analysis Services server can be
-// reached here, so Server.Connect (and Scripter.ScriptCreate) throw; the object model is only
-// declared, with empty collections.
+// reached here, so a Server can't be created (AnalysisServerDoc.IsAmoInstalled then says that AMO
+// is missing, as it does where AMO is not installed); the object model is only declared.
 using System;
 using System.Collections;
 using System.Collections.ObjectModel;
@@ -93,6 +93,13 @@ namespace Microsoft.AnalysisServices
     /// <summary>An Analysis Services server. None can be reached here.</summary>
     public class Server : MajorObject, IDisposable
     {
+        private const string NoServer = "No Analysis Services server can be reached: Analysis Management Objects (AMO) are not available on this system.";
+
+        public Server()
+        {
+            throw new NotSupportedException(NoServer);
+        }
+
         public DatabaseCollection Databases { get; } = new DatabaseCollection();
         public ConnectionInfo ConnectionInfo { get; } = new ConnectionInfo();
         public ServerEdition Edition { get; }
@@ -102,7 +109,7 @@ namespace Microsoft.AnalysisServices
 
         public void Connect(string connectionString)
         {
-            throw new NotSupportedException("No Analysis Services server can be reached: Analysis Management Objects (AMO) are not available on this system.");
+            throw new NotSupportedException(NoServer);
         }
 
         public void Dispose() { }
