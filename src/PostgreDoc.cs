@@ -1092,6 +1092,8 @@ left join pg_description d on d.objoid = p.oid
 where 1=1 {0}
 order by 1", omitSystemObjects ? @"and t.external_language not in ('INTERNAL', 'C') 
                                       and t.routine_schema not in ('information_schema', 'pg_catalog', 'pg_toast')" : "");
+            // PostgreSQL 11 replaced pg_proc.proisagg with prokind.
+            if (majorVersion >= 11) query = currentQuery = query.Replace("p.proisagg", "p.prokind = 'a' as proisagg");
             using (OdbcCommand command = new OdbcCommand(query, connection))
             {
                 command.CommandTimeout = timeout;
@@ -1469,6 +1471,8 @@ left join pg_type c3 on c3.oid = c.contypid
 left join pg_namespace n3 on n3.oid = c3.typnamespace
 where 1=1 {0}",
                     omitSystemObjects ? "" : "");
+            // PostgreSQL 12 dropped pg_constraint.consrc; pg_get_constraintdef gives its text.
+            if (majorVersion >= 12) query = currentQuery = query.Replace("c.consrc", "pg_get_constraintdef(c.oid) as consrc");
             using (OdbcCommand command = new OdbcCommand(query, connection))
             {
                 command.CommandTimeout = timeout;
