@@ -79,7 +79,7 @@ namespace Syrenor.SqlSpec
         };
 
         /// <summary>
-        /// SqlSchema-rowset columns (OLE DB and SQLite GetSchema) that SetAttributes writes under
+        /// Schema-rowset columns (OLE DB and SQLite GetSchema) that SetAttributes writes under
         /// the attribute names the rest of the program reads.
         /// </summary>
         private static readonly string[,] schemaColumns = new string[,]
@@ -97,7 +97,7 @@ namespace Syrenor.SqlSpec
         };
 
         /// <summary>The columns that name the row's own object, most specific first.</summary>
-        private static readonly string[] nameColumns = { "TRIGGER_NAME", "FK_NAME", "INDEX_NAME", "COLUMN_NAME", "CONSTRAINT_NAME", "PROCEDURE_NAME", "TABLE_NAME" };
+        private static readonly string[] nameColumns = { "VIEW_COLUMN_NAME", "TRIGGER_NAME", "FK_NAME", "INDEX_NAME", "COLUMN_NAME", "CONSTRAINT_NAME", "PROCEDURE_NAME", "TABLE_NAME" };
         #endregion
 
         #region Reader and row copies
@@ -151,16 +151,26 @@ namespace Syrenor.SqlSpec
 
             string parentColumn = parentType == "INDEX" ? "INDEX_NAME" : parentType == "V" ? "VIEW_NAME"
                 : table.Columns.Contains("FK_TABLE_NAME") ? "FK_TABLE_NAME" : "TABLE_NAME";
+            string name = null;
             foreach (string nameColumn in nameColumns)
             {
                 if (nameColumn != parentColumn && table.Columns.Contains(nameColumn) && row[nameColumn] != DBNull.Value)
                 {
-                    element.SetAttribute("name", ReplaceInvalidChars(row[nameColumn].ToString()));
-                    if (table.Columns.Contains(parentColumn) && row[parentColumn] != DBNull.Value)
-                        element.SetAttribute("parent", ReplaceInvalidChars(row[parentColumn].ToString()));
+                    name = row[nameColumn].ToString();
                     break;
                 }
             }
+            string parent = table.Columns.Contains(parentColumn) && row[parentColumn] != DBNull.Value ? row[parentColumn].ToString() : null;
+            // A row with no name column of its own (a table, a view) is named by the table column.
+            if (name == null)
+            {
+                name = parent;
+                parent = null;
+            }
+            if (name != null)
+                element.SetAttribute("name", ReplaceInvalidChars(name));
+            if (parent != null)
+                element.SetAttribute("parent", ReplaceInvalidChars(parent));
 
             for (int i = 0; i < schemaColumns.GetLength(0); i++)
             {
@@ -711,7 +721,7 @@ namespace Syrenor.SqlSpec
             // SQL Server joins here once SqlServerDoc lists its objects.
             // Analysis Services joins here with AnalysisServerDoc.GetAllObjects(provider.AsConnectionStrings, provider.AnalysisServerDelimiter).
             // Reporting Services joins here with SsrsDoc.GetAllObjects(provider.ReportServerUrls, provider.ReportServerDelimiter).
-            objects.AddRange(OracleDoc.GetAllObjects(provider.OracleConnectionStrings, provider.OracleSchemas ?? string.Empty, provider.OracleDelimiter));
+            objects.AddRange(OracleDoc.GetAllObjects(provider.OracleConnectionStrings, provider.OracleSchemas, provider.OracleDelimiter));
             objects.AddRange(MySqlDoc2.GetAllObjects(provider.MySqlConnectionStrings, provider.MySQLDelimiter));
             objects.AddRange(OledbDoc.GetAllObjects(provider.AccessConnectionStrings, provider.AccessDelimiter, true));
             objects.AddRange(DB2Doc.GetAllObjects(provider.DB2ConnectionStrings, string.Empty, provider.DB2Delimiter));
