@@ -719,8 +719,8 @@ namespace Syrenor.SqlSpec
         {
             List<DatabaseObject> objects = new List<DatabaseObject>();
             // SQL Server joins here once SqlServerDoc lists its objects.
-            // Analysis Services joins here with AnalysisServerDoc.GetAllObjects(provider.AsConnectionStrings, provider.AnalysisServerDelimiter).
-            // Reporting Services joins here with SsrsDoc.GetAllObjects(provider.ReportServerUrls, provider.ReportServerDelimiter).
+            objects.AddRange(AnalysisServerDoc.GetAllObjects(provider.AsConnectionStrings, provider.AnalysisServerDelimiter));
+            objects.AddRange(SsrsDoc.GetAllObjects(provider.ReportServerUrls, provider.ReportServerDelimiter));
             objects.AddRange(OracleDoc.GetAllObjects(provider.OracleConnectionStrings, provider.OracleSchemas, provider.OracleDelimiter));
             objects.AddRange(MySqlDoc2.GetAllObjects(provider.MySqlConnectionStrings, provider.MySQLDelimiter));
             objects.AddRange(OledbDoc.GetAllObjects(provider.AccessConnectionStrings, provider.AccessDelimiter, true));
