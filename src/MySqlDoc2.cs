@@ -322,6 +322,12 @@ to the directory where SqlSpec.exe is installed.";
 						OnProgress(new ProgressEventArgs("Parsing xml comments", 50));
 						DatabaseSpecGenerator.DoParseXmlComments(xml);
 					}
+
+					// Comments kept in the side table by the comment editor, as the other
+					// table-based platforms read them.
+					OnProgress(new ProgressEventArgs("Fetching comments", 60));
+					try { FetchExtendedProperties(c, xml); }
+					catch (Exception ex) { LogException(ex); }
 				}
 			}
 			

@@ -31,7 +31,7 @@ create table {0}
         public override IDbConnection GetOpenConnection()
         {
             // The connection is returned open; the caller must dispose of it.
-            IDbConnection conn = MySqlDoc.GetMySqlConnection(connectionString);
+            IDbConnection conn = MySqlDoc2.GetMySqlConnection(connectionString);
             conn.Open();
             return conn;
         }
@@ -39,7 +39,7 @@ create table {0}
         public override DocBase GetDocumenter()
         {
             DocumentDetail dd = DocumentDetail.Table | DocumentDetail.View | DocumentDetail.Index ;
-            return new MySqlDoc(connectionString, 300, 0, 0, 0, false, 0, dd, null, null);
+            return new MySqlDoc2(connectionString, 300, 0, 0, 0, false, 0, dd, null, null);
         }
 
         public override void FetchObjects(XmlDocument xml, string objType, string xtype)
