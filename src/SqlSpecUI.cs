@@ -569,6 +569,9 @@ namespace Syrenor.SqlSpec {
 			foreach (string c in sqlAnywhereConnectionStrings)
 				sqlspec.AddSqlAnywhereConnectionString(c);
 			
+			foreach (string p in sqlAnywhereXmlFromSqlPaths)
+				sqlspec.AddSqlAnywhereDatabaseSchemaPath(p);
+			
 			foreach (string c in sybaseConnectionStrings)
 				sqlspec.AddSybaseConnectionString(c);
 			
