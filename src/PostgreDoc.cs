@@ -1809,11 +1809,12 @@ order by 1", omitSystemObjects ? "and t.table_schema not in ('information_schema
                 if (Util.GetDetail(detail, DocumentDetail.ServerProperty))
                 {
                     // get rest of environment
-                    AddElementsToRoot(command, xml, "package", "select * from information_schema.sql_packages");
+                    // PostgreSQL 11 dropped sql_packages and sql_languages.
+                    if (majorVersion < 11) AddElementsToRoot(command, xml, "package", "select * from information_schema.sql_packages");
                     AddElementsToRoot(command, xml, "sizing", "select * from information_schema.sql_sizing");
                     AddElementsToRoot(command, xml, "implementation", "select * from information_schema.sql_implementation_info");
                     AddElementsToRoot(command, xml, "feature", "select * from information_schema.sql_features");
-                    AddElementsToRoot(command, xml, "language", "select * from information_schema.sql_languages");
+                    if (majorVersion < 11) AddElementsToRoot(command, xml, "language", "select * from information_schema.sql_languages");
                 }
             }
         }
