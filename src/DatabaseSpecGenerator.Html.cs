@@ -23,6 +23,17 @@ namespace Syrenor.SqlSpec
         /// </summary>
         partial void GenerateDocumentation()
         {
+            // the tree and CHM files are named after ChmName: "if you leave it blank, I'll choose
+            // one for you"
+            if (string.IsNullOrEmpty(ChmName))
+            {
+                ChmName = "default";
+            }
+            else if (ChmName.EndsWith(".chm", StringComparison.OrdinalIgnoreCase))
+            {
+                ChmName = ChmName.Substring(0, ChmName.Length - 4);
+            }
+
             // the tree, the diagrams and the external object pages write into these folders but
             // never create them
             foreach (string folder in new string[] { "script", "images", "models", "ExternalObjects" })
@@ -142,7 +153,8 @@ namespace Syrenor.SqlSpec
             {
                 string name = element.GetAttribute("name");
                 string xtype = element.GetAttribute("xtype");
-                if (Util.GetFilePrefixFromXtype(xtype).Length > 0 && !Util.IsObjectExcluded(name, xtype, databaseName, serverName, platform, configInfo, xml))
+                // the first stage left the excluded objects out
+                if (Util.GetFilePrefixFromXtype(xtype).Length > 0)
                 {
                     XmlElement obj = projectXml.CreateElement("object");
                     obj.SetAttribute("xtype", xtype);

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
-using Syrenor.Visible;
 using Xunit;
 
 namespace Syrenor.SqlSpec.Tests
@@ -35,21 +34,11 @@ namespace Syrenor.SqlSpec.Tests
                 "<object xtype=\"U\" name=\"public.customer\"/><object xtype=\"U\" name=\"public.orders\"/>" +
                 "</database></server></model></models></SqlSpec>", TestDatabases.PgHost));
 
+            // the command line's defaults, with /o, /config, /n, /gp and /hhc
             Generator.OutputDirectory = OutputDirectory;
             Generator.ConfigPath = project;
             Generator.ChmName = "sqlspec_tree";
-            Generator.RootName = "Database Documentation";
-            Generator.SelectedNodeColor = "gray";
-            Generator.Charset = "utf-8";
-            Generator.ChmLanguage = "0x409 English (United States)";
-            Generator.DescriptionPropertyName = "MS_Description";
-            Generator.SampleSortOrder = "none";
             Generator.PgDumpPath = "pg_dump";
-            Generator.Timeout = 60;
-            Generator.MaxThreads = 1;
-            Generator.ShortNames = true;
-            Generator.DocumentDetail = DocumentDetail.Table | DocumentDetail.View | DocumentDetail.Index | DocumentDetail.Constraint | DocumentDetail.Function | DocumentDetail.Schema | DocumentDetail.ColumnDetails | DocumentDetail.ForeignKey | DocumentDetail.Dependency | DocumentDetail.ColumnOverview;
-            Generator.UseGraphViz = true;
             Generator.GraphVizBinPath = Path.Combine(stubs, "dot");
             Generator.HtmlHelpCompilerPath = Path.Combine(stubs, "hhc", "hhc.exe");
             Generator.AddPostgreConnectionString(cs);
