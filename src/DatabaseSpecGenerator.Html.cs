@@ -309,9 +309,11 @@ namespace Syrenor.SqlSpec
             }
 
             const string sitemap = "<!DOCTYPE HTML PUBLIC \"-//IETF//DTD HTML//EN\">\r\n<HTML>\r\n<HEAD>\r\n<meta http-equiv=\"Content-Type\" content=\"text/html; charset={0}\">\r\n</HEAD>\r\n<BODY>\r\n<OBJECT type=\"text/site properties\">\r\n<param name=\"ImageType\" value=\"Folder\">\r\n</OBJECT>\r\n<UL>\r\n{1}</UL>\r\n</BODY>\r\n</HTML>\r\n";
-            File.WriteAllText(Path.Combine(OutputDirectory, auxiliaryFiles[0]), project.ToString(), encoding);
-            File.WriteAllText(Path.Combine(OutputDirectory, auxiliaryFiles[1]), string.Format(sitemap, encoding.WebName, contents), encoding);
-            File.WriteAllText(Path.Combine(OutputDirectory, auxiliaryFiles[2]), string.Format(sitemap, encoding.WebName, index), encoding);
+            // the compiler reads "[OPTIONS]" from the first byte: no byte order mark
+            Encoding projectEncoding = encoding is UTF8Encoding ? new UTF8Encoding(false) : encoding;
+            File.WriteAllText(Path.Combine(OutputDirectory, auxiliaryFiles[0]), project.ToString(), projectEncoding);
+            File.WriteAllText(Path.Combine(OutputDirectory, auxiliaryFiles[1]), string.Format(sitemap, encoding.WebName, contents), projectEncoding);
+            File.WriteAllText(Path.Combine(OutputDirectory, auxiliaryFiles[2]), string.Format(sitemap, encoding.WebName, index), projectEncoding);
 
             OnProgress(new ProgressEventArgs(string.Format(strings.msg_CompilingChm, chmName + ".chm")));
             int exitCode;
