@@ -50,11 +50,12 @@ namespace Syrenor.SqlSpec
                 return;
             }
 
+            // ConnectedGraphViz reads the project file's definitions from the root SqlSpec
             XmlDocument projectXml = new XmlDocument();
-            XmlNode sqlSpec = configInfo.SelectSingleNode("/configInfo/SqlSpec");
-            projectXml.AppendChild(sqlSpec != null ? projectXml.ImportNode(sqlSpec, true) : projectXml.CreateElement("SqlSpec"));
+            projectXml.AppendChild(projectXml.ImportNode(configInfo.SelectSingleNode("/configInfo/SqlSpec"), true));
 
-            // one list per platform, in the order the platforms first appear
+            // per platform, in the order the platforms first appear: the database folders, names,
+            // server names and XML paths
             List<Platform> platforms = new List<Platform>();
             Dictionary<Platform, List<string>[]> databases = new Dictionary<Platform, List<string>[]>();
             foreach (string xmlPath in databaseXmlPaths)
@@ -90,7 +91,7 @@ namespace Syrenor.SqlSpec
 
             string rightPage = !string.IsNullOrEmpty(DefaultTopic) ? DefaultTopic
                 : databaseXmlPaths.Count > 0 ? Path.GetFileName(Path.GetDirectoryName(databaseXmlPaths[0])) + "/default.htm" : string.Empty;
-            Encoding encoding = string.IsNullOrEmpty(Charset) ? Encoding.UTF8 : Encoding.GetEncoding(Charset);
+            Encoding encoding = Encoding.GetEncoding(Charset);
 
             using (JavascriptTreeBuilder tree = new JavascriptTreeBuilder(OutputDirectory, configInfo, ChmName, HideServerNames, ShortNames, WhatsNewHours, DocumentDetail, encoding))
             {
@@ -135,8 +136,8 @@ namespace Syrenor.SqlSpec
         #region Diagrams
 
         /// <summary>
-        /// Adds to the project's models one model of every object of a database that has pages of
-        /// its own, for GraphAllObjects.
+        /// Adds to the project's models one model of all the tables, views and routines of a
+        /// database, for GraphAllObjects.
         /// </summary>
         private void AddAllObjectsModel(XmlDocument projectXml, XmlDocument xml, Platform platform, string modelName, string databaseName, string serverName)
         {
@@ -149,11 +150,12 @@ namespace Syrenor.SqlSpec
             database.SetAttribute("name", databaseName);
             model.AppendChild(server).AppendChild(database);
 
-            foreach (XmlElement element in xml.SelectNodes("/database/*[@name and @xtype]"))
+            // the tables, views and routines, whose columns, keys and dependencies the diagrams
+            // draw; the first stage left the excluded objects out
+            foreach (XmlElement element in xml.SelectNodes("/database/table[@name and @xtype] | /database/procedure[@name and @xtype]"))
             {
                 string name = element.GetAttribute("name");
                 string xtype = element.GetAttribute("xtype");
-                // the first stage left the excluded objects out
                 if (Util.GetFilePrefixFromXtype(xtype).Length > 0)
                 {
                     XmlElement obj = projectXml.CreateElement("object");
@@ -185,9 +187,9 @@ namespace Syrenor.SqlSpec
             {
                 return;
             }
-            if (!File.Exists(Path.Combine(GraphVizBinPath ?? string.Empty, "dot.exe")))
+            if (!File.Exists(Path.Combine(GraphVizBinPath, "dot.exe")))
             {
-                OnProgress(new ProgressEventArgs(string.Format("GraphViz was not found ({0}), so no diagrams are drawn.", Path.Combine(GraphVizBinPath ?? string.Empty, "dot.exe")), true));
+                OnProgress(new ProgressEventArgs(string.Format("GraphViz was not found ({0}), so no diagrams are drawn.", Path.Combine(GraphVizBinPath, "dot.exe")), true));
                 return;
             }
 
