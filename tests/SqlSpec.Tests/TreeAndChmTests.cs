@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Text.RegularExpressions;
-using Syrenor.Visible;
 using Xunit;
 
 namespace Syrenor.SqlSpec.Tests
@@ -42,8 +41,6 @@ namespace Syrenor.SqlSpec.Tests
             Generator.PgDumpPath = "pg_dump";
             Generator.GraphVizBinPath = Path.Combine(stubs, "dot");
             Generator.HtmlHelpCompilerPath = Path.Combine(stubs, "hhc", "hhc.exe");
-            // information_schema.sql_packages, read for the server properties, is gone since PostgreSQL 11
-            Generator.DocumentDetail &= ~DocumentDetail.ServerProperty;
             Generator.AddPostgreConnectionString(cs);
             Generator.GenerateSpec();
         }
