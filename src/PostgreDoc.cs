@@ -1092,6 +1092,8 @@ left join pg_description d on d.objoid = p.oid
 where 1=1 {0}
 order by 1", omitSystemObjects ? @"and t.external_language not in ('INTERNAL', 'C') 
                                       and t.routine_schema not in ('information_schema', 'pg_catalog', 'pg_toast')" : "");
+            // PostgreSQL 11 replaced pg_proc.proisagg with prokind.
+            if (majorVersion >= 11) query = currentQuery = query.Replace("p.proisagg", "p.prokind = 'a' as proisagg");
             using (OdbcCommand command = new OdbcCommand(query, connection))
             {
                 command.CommandTimeout = timeout;
@@ -1469,6 +1471,8 @@ left join pg_type c3 on c3.oid = c.contypid
 left join pg_namespace n3 on n3.oid = c3.typnamespace
 where 1=1 {0}",
                     omitSystemObjects ? "" : "");
+            // PostgreSQL 12 dropped pg_constraint.consrc; pg_get_constraintdef gives its text.
+            if (majorVersion >= 12) query = currentQuery = query.Replace("c.consrc", "pg_get_constraintdef(c.oid) as consrc");
             using (OdbcCommand command = new OdbcCommand(query, connection))
             {
                 command.CommandTimeout = timeout;
@@ -1805,11 +1809,12 @@ order by 1", omitSystemObjects ? "and t.table_schema not in ('information_schema
                 if (Util.GetDetail(detail, DocumentDetail.ServerProperty))
                 {
                     // get rest of environment
-                    AddElementsToRoot(command, xml, "package", "select * from information_schema.sql_packages");
+                    // PostgreSQL 11 dropped sql_packages and sql_languages.
+                    if (majorVersion < 11) AddElementsToRoot(command, xml, "package", "select * from information_schema.sql_packages");
                     AddElementsToRoot(command, xml, "sizing", "select * from information_schema.sql_sizing");
                     AddElementsToRoot(command, xml, "implementation", "select * from information_schema.sql_implementation_info");
                     AddElementsToRoot(command, xml, "feature", "select * from information_schema.sql_features");
-                    AddElementsToRoot(command, xml, "language", "select * from information_schema.sql_languages");
+                    if (majorVersion < 11) AddElementsToRoot(command, xml, "language", "select * from information_schema.sql_languages");
                 }
             }
         }
