@@ -30,6 +30,10 @@ namespace Syrenor.SqlSpec
         /// sources were added.
         /// </summary>
         private List<string> databaseXmlPaths = new List<string>();
+        /// <summary>
+        /// The SQL Server servers whose server-level data a saved database XML already holds.
+        /// </summary>
+        private List<string> sqlServerNames = new List<string>();
         private string chmFilePath = string.Empty;
         private string htmlFilePath = string.Empty;
 
@@ -416,7 +420,9 @@ namespace Syrenor.SqlSpec
                     Save(xml, source.Platform);
                     break;
                 case SourceKind.SqlServer:
-                    // SqlServerDoc joins here, with GetXml(sqlServerNames).
+                    SqlServerDoc sqlServerDoc = new SqlServerDoc(c, Timeout, SampleRowsTable, SampleRowsView, MaxCharsForSampleRowCell, OmitSystemObjects, DatetimeFormat, OutputDirectory, WhatsNewHours, ParseXmlComments, false, DocumentDetail, SampleSortOrder, configInfo);
+                    sqlServerDoc.Progress += new ProgressEventHandler(OnDocumenterProgress);
+                    Save(sqlServerDoc.GetXml(sqlServerNames), source.Platform);
                     break;
                 case SourceKind.AnalysisServer:
                     AnalysisServerDoc asDoc = new AnalysisServerDoc(c, OutputDirectory, WhatsNewHours, ParseXmlComments, DocumentDetail);
