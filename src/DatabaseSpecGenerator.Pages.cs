@@ -191,7 +191,7 @@ namespace Syrenor.SqlSpec
             // what else the database element holds goes on default.htm
             foreach (XmlNode n in root.ChildNodes)
             {
-                if (n is XmlElement && !claimed.ContainsKey(n) && n.Name != "dependency" && n.Name != "extendedProperty" && n.Name != "recentChange")
+                if (n is XmlElement && !claimed.ContainsKey(n) && !n.Name.StartsWith("_") && n.Name != "dependency" && n.Name != "extendedProperty" && n.Name != "recentChange")
                     ((XmlElement)n).SetAttribute("_o", "1");
             }
 
@@ -218,6 +218,7 @@ namespace Syrenor.SqlSpec
             OnProgress(new ProgressEventArgs(strings.msg_GeneratingExternalObjects, false));
 
             XmlDocument xml = (XmlDocument)configInfo.Clone();
+            xml.DocumentElement.SetAttribute("currentTime", DateTime.Now.ToString());
             XmlElement plan = CreatePlan(xml);
             Dictionary<string, List<XmlElement>> lists = new Dictionary<string, List<XmlElement>>();
             Dictionary<string, string> titles = new Dictionary<string, string>();
@@ -382,6 +383,8 @@ namespace Syrenor.SqlSpec
                 bool children = list.Value.Exists(e => e.ParentNode != e.OwnerDocument.DocumentElement);
                 if (objects)
                     l.SetAttribute("objects", "1");
+                if (Array.Exists(serverPages, p => p[0] == list.Key))
+                    l.SetAttribute("vertical", "1");
                 AddColumns(l, list.Value, children ? "_parent" : null, objects ? summaryAttributes : null);
                 plan.AppendChild(l);
             }
@@ -436,7 +439,6 @@ namespace Syrenor.SqlSpec
             args.AddParam("platform", "", platform.HasValue ? platform.Value.ToString() : string.Empty);
             args.AddParam("server", "", serverName);
             args.AddParam("database", "", databaseName);
-            args.AddParam("charset", "", Charset ?? "utf-8");
             args.AddParam("css", "", css);
             args.AddParam("hide", "", hide);
             args.AddParam("propFilter", "", PropertyFilter.Count == 0 ? string.Empty : "|" + string.Join("|", PropertyFilter.ToArray()) + "|");
@@ -448,11 +450,15 @@ namespace Syrenor.SqlSpec
             args.AddParam("drawTabular", "", DrawTabular ? 1 : 0);
             args.AddParam("imageDir", "", Path.Combine(OutputDirectory, "images"));
 
-            StringWriter output = new StringWriter();
-            pageTransform.Transform(xml, args, output);
-
+            // the html output method writes the meta tag naming the encoding
             Encoding encoding = Encoding.GetEncoding(string.IsNullOrEmpty(Charset) ? "utf-8" : Charset);
-            string[] parts = Regex.Split(output.ToString(), "<!--sqlspec-page:(.*?)-->");
+            XmlWriterSettings settings = pageTransform.OutputSettings.Clone();
+            settings.Encoding = encoding;
+            MemoryStream output = new MemoryStream();
+            using (XmlWriter writer = XmlWriter.Create(output, settings))
+                pageTransform.Transform(xml, args, writer);
+
+            string[] parts = Regex.Split(encoding.GetString(output.ToArray()), "<!--sqlspec-page:(.*?)-->");
             for (int i = 1; i + 1 < parts.Length; i += 2)
                 File.WriteAllText(Path.Combine(directory, parts[i]), parts[i + 1], encoding);
         }

@@ -11,7 +11,6 @@
   <xsl:param name="platform"/>
   <xsl:param name="server"/>
   <xsl:param name="database"/>
-  <xsl:param name="charset" select="'utf-8'"/>
   <xsl:param name="css"/>
   <xsl:param name="hide" select="' '"/>
   <xsl:param name="propFilter"/>
@@ -61,7 +60,6 @@
     <xsl:comment>sqlspec-page:<xsl:value-of select="$file"/></xsl:comment>
     <html>
       <head>
-        <meta http-equiv="Content-Type" content="text/html; charset={$charset}"/>
         <title><xsl:value-of select="$title"/></title>
         <link rel="stylesheet" type="text/css" href="../sqlspec.css"/>
         <xsl:if test="$css != ''"><link rel="stylesheet" type="text/css" href="../{$css}"/></xsl:if>
@@ -126,8 +124,8 @@
   <xsl:template match="_plan/list" mode="body">
     <xsl:variable name="rows" select="key('list', @file)"/>
     <xsl:choose>
-      <xsl:when test="count($rows) = 1 and not(@objects)"><xsl:for-each select="$rows"><xsl:call-template name="properties"/></xsl:for-each></xsl:when>
-      <xsl:when test="$rows"><xsl:call-template name="grid"><xsl:with-param name="rows" select="$rows"/><xsl:with-param name="cols" select="_c"/><xsl:with-param name="sort" select="count(@objects)"/></xsl:call-template></xsl:when>
+      <xsl:when test="count($rows) = 1 and @vertical"><xsl:for-each select="$rows"><xsl:call-template name="properties"/></xsl:for-each></xsl:when>
+      <xsl:when test="$rows"><xsl:call-template name="grid"><xsl:with-param name="rows" select="$rows"/><xsl:with-param name="cols" select="_c"/><xsl:with-param name="sort" select="count(@objects)"/><xsl:with-param name="nested" select="0"/></xsl:call-template></xsl:when>
     </xsl:choose>
   </xsl:template>
 
@@ -185,7 +183,7 @@
     <xsl:param name="type"/>
     <xsl:variable name="rows" select="$d[h:IsExcluded($platform, $server, $database, string(@*[name() = $name]), string(@*[name() = $type]), '', '') = 0]"/>
     <xsl:if test="$rows">
-      <h2 class="lc"><xsl:value-of select="key('s', $k)"/></h2>
+      <h2><xsl:value-of select="key('s', $k)"/></h2>
       <table class="grid">
         <xsl:for-each select="$rows">
           <xsl:variable name="n" select="string(@*[name() = $name])"/>
@@ -208,8 +206,9 @@
     <xsl:param name="rows"/>
     <xsl:param name="cols" select="$rows[1]/_c"/>
     <xsl:param name="sort" select="0"/>
+    <xsl:param name="nested" select="1"/>
     <xsl:variable name="c" select="$cols[not(contains($hide, concat(' ', @n, ' ')))]"/>
-    <xsl:variable name="kids" select="$rows/*[not(starts-with(name(), '_')) and name() != 'code' and name() != 'rows']"/>
+    <xsl:variable name="kids" select="$rows[$nested = 1]/*[not(starts-with(name(), '_')) and name() != 'code' and name() != 'rows']"/>
     <table class="grid">
       <tr>
         <xsl:for-each select="$c"><th><xsl:call-template name="label"><xsl:with-param name="n" select="@n"/></xsl:call-template></th></xsl:for-each>
