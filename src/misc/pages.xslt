@@ -124,7 +124,7 @@
   <xsl:template match="_plan/list" mode="body">
     <xsl:variable name="rows" select="key('list', @file)"/>
     <xsl:choose>
-      <xsl:when test="count($rows) = 1 and @vertical"><xsl:for-each select="$rows"><xsl:call-template name="properties"/></xsl:for-each></xsl:when>
+      <xsl:when test="count($rows) = 1 and @vertical"><xsl:for-each select="$rows"><xsl:call-template name="properties"><xsl:with-param name="skip" select="''"/></xsl:call-template></xsl:for-each></xsl:when>
       <xsl:when test="$rows"><xsl:call-template name="grid"><xsl:with-param name="rows" select="$rows"/><xsl:with-param name="cols" select="_c"/><xsl:with-param name="sort" select="count(@objects)"/><xsl:with-param name="nested" select="0"/></xsl:call-template></xsl:when>
     </xsl:choose>
   </xsl:template>
@@ -265,7 +265,8 @@
   </xsl:template>
 
   <xsl:template name="properties">
-    <xsl:variable name="a" select="@*[not(starts-with(name(), '_')) and name() != 'name' and name() != 'Name' and name() != 'comment' and name() != 'description' and not(contains($hide, concat(' ', name(), ' ')))]"/>
+    <xsl:param name="skip" select="' name Name comment description '"/>
+    <xsl:variable name="a" select="@*[not(starts-with(name(), '_')) and not(contains($skip, concat(' ', name(), ' '))) and not(contains($hide, concat(' ', name(), ' ')))]"/>
     <xsl:if test="$a">
       <table class="props">
         <xsl:for-each select="$a">
