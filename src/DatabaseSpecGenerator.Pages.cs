@@ -425,7 +425,7 @@ namespace Syrenor.SqlSpec
             if (!string.IsNullOrEmpty(Stylesheet) && File.Exists(Stylesheet))
             {
                 css = Path.GetFileName(Stylesheet);
-                if (!File.Exists(Path.Combine(OutputDirectory, css)) || Path.GetFullPath(Path.Combine(OutputDirectory, css)) != Path.GetFullPath(Stylesheet))
+                if (Path.GetFullPath(Path.Combine(OutputDirectory, css)) != Path.GetFullPath(Stylesheet))
                     File.Copy(Stylesheet, Path.Combine(OutputDirectory, css), true);
             }
 
