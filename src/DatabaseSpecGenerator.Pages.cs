@@ -139,15 +139,13 @@ namespace Syrenor.SqlSpec
                 bool inScope = g[0] == "R" ? relational
                     : g[0].StartsWith("R-") ? relational && platform.ToString() != g[0].Substring(2)
                     : platform.ToString() == g[0];
-                if (!inScope || (g[1].Length > 0 && !Util.GetDetail(DocumentDetail, (DocumentDetail)Enum.Parse(typeof(DocumentDetail), g[1]))))
-                    continue;
+                bool wanted = inScope && (g[1].Length == 0 || Util.GetDetail(DocumentDetail, (DocumentDetail)Enum.Parse(typeof(DocumentDetail), g[1])));
 
                 foreach (XmlElement e in xml.SelectNodes(g[4]))
                 {
                     claimed[e] = true;
-                    string name = e.GetAttribute(g[6] == "id" ? "name" : g[6]);
                     string xtype = g[7].Length == 0 ? e.Name : e.GetAttribute(g[7]);
-                    if (e.HasAttribute("_page") || (g[7] != "-" && Util.IsObjectExcluded(name, xtype, databaseName, serverName, platform, configInfo, xml)))
+                    if (!wanted || e.HasAttribute("_page") || (g[7] != "-" && Util.IsObjectExcluded(e.GetAttribute(g[6]), xtype, databaseName, serverName, platform, configInfo, xml)))
                         continue;
                     e.SetAttribute("_page", g[3] + Util.FixUpFileName(e.GetAttribute(g[6])) + ".htm");
                     AddToList(lists, titles, g[2], g[5], e);
@@ -173,9 +171,10 @@ namespace Syrenor.SqlSpec
                 AddToList(lists, titles, "allProcedureParameters.htm", "AllProcedureParameters", xml.SelectNodes("/database/procedure[@_page]/param | /database/procedure[@_page]/parameter"));
             if (WhatsNewHours > 0)
             {
+                // written even when nothing changed, as the tree links it when it exists
                 titles["whatsnew.htm"] = "recent changes";
                 lists["whatsnew.htm"] = new List<XmlElement>();
-                AddToList(lists, titles, "whatsnew.htm", "recent changes", xml.SelectNodes("/database/recentChange"));
+                AddToList(lists, titles, "whatsnew.htm", null, xml.SelectNodes("/database/recentChange"));
             }
             if (platform == Platform.SqlServer)
             {
