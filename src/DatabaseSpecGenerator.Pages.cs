@@ -212,10 +212,6 @@ namespace Syrenor.SqlSpec
 
         partial void WriteExternalObjectPages()
         {
-            if (configInfo.SelectSingleNode("/configInfo/object") == null)
-                return;
-            OnProgress(new ProgressEventArgs(strings.msg_GeneratingExternalObjects, false));
-
             XmlDocument xml = (XmlDocument)configInfo.Clone();
             xml.DocumentElement.SetAttribute("currentTime", DateTime.Now.ToString());
             XmlElement plan = CreatePlan(xml);

@@ -1,7 +1,4 @@
 using System.IO;
-using System.Reflection;
-using System.Xml;
-using Syrenor.Visible;
 using Xunit;
 
 namespace Syrenor.SqlSpec.Tests
@@ -9,31 +6,28 @@ namespace Syrenor.SqlSpec.Tests
     public class PageWriterTests
     {
         [Fact]
-        public void DatabasePages_HaveHomeSummaryAndTablePagesWithColumnsAndForeignKey()
+        public void FullRun_WritesHomeSummaryAndTablePagesWithColumnsAndForeignKey()
         {
             string cs = TestDatabases.CreatePgDatabase("sqlspec_html_pages",
                 "CREATE TABLE customer (id int PRIMARY KEY, name varchar(40))",
                 "CREATE TABLE orders (id int PRIMARY KEY, customer_id int REFERENCES customer(id))");
-            string output = Path.Combine(Path.GetTempPath(), "sqlspec_html_pages");
+            string output = Path.Combine(Path.GetTempPath(), "sqlspec_html_output");
             if (Directory.Exists(output))
                 Directory.Delete(output, true);
-            string folder = Path.Combine(output, "PostgreSQL." + TestDatabases.PgHost + ".sqlspec_html_pages");
-            Directory.CreateDirectory(folder);
-            DocumentDetail detail = DocumentDetail.Table | DocumentDetail.ForeignKey | DocumentDetail.Constraint | DocumentDetail.ColumnDetails;
-            XmlDocument config = new XmlDocument();
-            config.LoadXml("<configInfo><SqlSpec/></configInfo>");
-            new PostgreDoc(cs, 60, 0, 0, 50, 0, true, false, "pg_dump", detail, "none", config).GetXml().Save(Path.Combine(folder, "sqlspec_html_pages.xml"));
+            Directory.CreateDirectory(output);
 
-            DatabaseSpecGenerator g = new DatabaseSpecGenerator { OutputDirectory = output, DocumentDetail = detail, Charset = "utf-8", DescriptionPropertyName = "MS_Description" };
-            typeof(DatabaseSpecGenerator).GetField("configInfo", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(g, config);
-            typeof(DatabaseSpecGenerator).GetMethod("WriteDatabasePages", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(g, new object[] { Path.Combine(folder, "sqlspec_html_pages.xml") });
+            // the command line's defaults, with /o
+            DatabaseSpecGenerator g = new DatabaseSpecGenerator { OutputDirectory = output, PgDumpPath = "pg_dump" };
+            g.AddPostgreConnectionString(cs);
+            g.GenerateSpec();
 
+            string folder = Directory.GetDirectories(output, "PostgreSQL.*")[0];
             Assert.True(File.Exists(Path.Combine(folder, "default.htm")));
             Assert.Contains("orders", File.ReadAllText(Path.Combine(folder, "allTables.htm")));
-            Assert.Equal(2, Directory.GetFiles(folder, "table_*.htm").Length);
-            string orders = File.ReadAllText(Directory.GetFiles(folder, "table_*orders.htm")[0]);
-            Assert.Contains("customer_id", orders);
-            Assert.Matches("<a href=\"table_[^\"]*customer.htm\">", orders);
+            Assert.True(File.Exists(Path.Combine(folder, "table_" + Util.FixUpFileName("public.customer") + ".htm")));
+            string orders = File.ReadAllText(Path.Combine(folder, "table_" + Util.FixUpFileName("public.orders") + ".htm"));
+            Assert.Contains(">customer_id<", orders);
+            Assert.Contains("<a href=\"table_" + Util.FixUpFileName("public.customer") + ".htm\">", orders);
         }
     }
 }
