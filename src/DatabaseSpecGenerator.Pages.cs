@@ -227,9 +227,7 @@ namespace Syrenor.SqlSpec
 
             PrepareElements(xml, new Dictionary<string, string>());
             WritePlan(plan, lists, titles);
-            string directory = Path.Combine(OutputDirectory, "ExternalObjects");
-            Directory.CreateDirectory(directory);
-            TransformPages(xml, directory, null, string.Empty, string.Empty);
+            TransformPages(xml, Path.Combine(OutputDirectory, "ExternalObjects"), null, string.Empty, string.Empty);
         }
 
         #endregion
