@@ -419,20 +419,30 @@ namespace Syrenor.SqlSpec
                     // SqlServerDoc joins here, with GetXml(sqlServerNames).
                     break;
                 case SourceKind.AnalysisServer:
-                    // AnalysisServerDoc joins here.
+                    AnalysisServerDoc asDoc = new AnalysisServerDoc(c, OutputDirectory, WhatsNewHours, ParseXmlComments, DocumentDetail);
+                    asDoc.Progress += new ProgressEventHandler(OnDocumenterProgress);
+                    XmlDocument asXml = asDoc.GetXml();
+                    if (asXml.DocumentElement == null)
+                        throw new ArgumentException("No database on the server matches the catalog of the connection string.");
+                    // The AS root names its server in Server and its database in Name.
+                    asXml.DocumentElement.SetAttribute("server", asXml.DocumentElement.GetAttribute("Server"));
+                    asXml.DocumentElement.SetAttribute("name", asXml.DocumentElement.GetAttribute("Name"));
+                    Save(asXml, source.Platform);
                     break;
                 case SourceKind.Access:
-                    // AccessDoaDoc joins here.
+                    Document(new AccessDoaDoc(c, WhatsNewHours, DocumentDetail, SampleRowsTable, SampleRowsView, MaxCharsForSampleRowCell, Timeout, ParseXmlComments, OmitSystemObjects, SampleSortOrder, configInfo), source.Platform);
                     break;
                 case SourceKind.ReportServer:
-                    // SsrsDoc joins here.
+                    Document(new SsrsDoc(c, OutputDirectory, SsrsUser, SsrsPassword, SsrsDomain, configInfo, DocumentDetail), source.Platform);
                     break;
                 case SourceKind.SsisPackageStore:
                 case SourceKind.SsisSqlServer:
-                    // SsisDoc (SchemaDocSSIS.cs) joins here, usePackageStore for SsisPackageStore.
+                    SsisDoc ssisDoc = new SsisDoc(OutputDirectory, c, DocumentDetail, source.Kind == SourceKind.SsisPackageStore, SsisPackagePassword);
+                    ssisDoc.ConfigXml = configInfo;
+                    Document(ssisDoc, source.Platform);
                     break;
                 case SourceKind.SsisFile:
-                    // SsisFileDoc (SchemaDocSSIS.cs) joins here.
+                    Document(new SsisFileDoc(OutputDirectory, c, DocumentDetail, SsisPackagePassword), source.Platform);
                     break;
                 case SourceKind.Oledb:
                     Document(new OledbDoc(c, WhatsNewHours, DocumentDetail, source.Platform, SampleRowsTable, SampleRowsView, MaxCharsForSampleRowCell, Timeout, ParseXmlComments, OmitSystemObjects, SampleSortOrder, configInfo), source.Platform);
