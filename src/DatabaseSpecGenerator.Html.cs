@@ -83,6 +83,14 @@ namespace Syrenor.SqlSpec
             }
 
             DrawDiagrams(projectXml);
+            Encoding encoding = Encoding.GetEncoding(Charset);
+            if (DiagramsOnly)
+            {
+                // the diagrams and their pages, nothing else
+                WriteModelPages(encoding);
+                OnProgress(new ProgressEventArgs(string.Format(strings.msg_FinishedYourOutputIsHere, Path.Combine(OutputDirectory, "models")), true));
+                return;
+            }
 
             foreach (string xmlPath in databaseXmlPaths)
             {
@@ -91,7 +99,6 @@ namespace Syrenor.SqlSpec
 
             string rightPage = !string.IsNullOrEmpty(DefaultTopic) ? DefaultTopic
                 : databaseXmlPaths.Count > 0 ? Path.GetFileName(Path.GetDirectoryName(databaseXmlPaths[0])) + "/default.htm" : string.Empty;
-            Encoding encoding = Encoding.GetEncoding(Charset);
 
             using (JavascriptTreeBuilder tree = new JavascriptTreeBuilder(OutputDirectory, configInfo, ChmName, HideServerNames, ShortNames, WhatsNewHours, DocumentDetail, encoding))
             {
@@ -349,6 +356,11 @@ namespace Syrenor.SqlSpec
                 foreach (string file in auxiliaryFiles)
                 {
                     File.Delete(Path.Combine(OutputDirectory, file));
+                }
+                // and the GraphViz input of the diagrams
+                foreach (string file in Directory.GetFiles(Path.Combine(OutputDirectory, "models"), "*.dot"))
+                {
+                    File.Delete(file);
                 }
             }
         }

@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -203,6 +204,11 @@ namespace Syrenor.SqlSpec
 
             PrepareElements(xml, descriptions);
             WritePlan(plan, lists, titles);
+            if (DrawPieCharts)
+                AddPieCharts(xml, plan, databaseName);
+            if (DrawSvg || DrawVml)
+                AddDependencyGraphs(xml, platform, serverName, databaseName);
+            AddObjectLinks(xml, serverName, databaseName);
             TransformPages(xml, directory, platform, serverName, databaseName);
         }
 
@@ -227,6 +233,7 @@ namespace Syrenor.SqlSpec
 
             PrepareElements(xml, new Dictionary<string, string>());
             WritePlan(plan, lists, titles);
+            AddObjectLinks(xml, string.Empty, string.Empty);
             TransformPages(xml, Path.Combine(OutputDirectory, "ExternalObjects"), null, string.Empty, string.Empty);
         }
 
@@ -285,6 +292,17 @@ namespace Syrenor.SqlSpec
 
             foreach (XmlElement e in elements)
             {
+                // child rows that have an ordinal (columns, parameters) in its order
+                List<XmlElement> ordered = new List<XmlElement>();
+                foreach (XmlNode n in e.ChildNodes)
+                {
+                    double ordinal;
+                    if (n is XmlElement && double.TryParse(((XmlElement)n).GetAttribute("ordinal"), NumberStyles.Float, CultureInfo.InvariantCulture, out ordinal))
+                        ordered.Add((XmlElement)n);
+                }
+                foreach (XmlElement n in ordered.OrderBy(o => double.Parse(o.GetAttribute("ordinal"), CultureInfo.InvariantCulture)))
+                    e.AppendChild(n);
+
                 string description;
                 string parent = e.ParentNode == xml.DocumentElement || e == xml.DocumentElement ? "" : ((XmlElement)e.ParentNode).GetAttribute("name");
                 if (!descriptions.TryGetValue(e == xml.DocumentElement ? "" : parent + "|" + e.GetAttribute("name"), out description))
@@ -399,6 +417,166 @@ namespace Syrenor.SqlSpec
 
         #endregion
 
+        #region Charts, graphs and links
+
+        /// <summary>The colours of the pie slices, largest first.</summary>
+        private static readonly string[] pieColors = { "#3366cc", "#dc3912", "#ff9900", "#109618", "#990099", "#0099c6", "#dd4477", "#66aa00", "#b82e2e", "#316395" };
+
+        /// <summary>
+        /// For DrawPieCharts: a pie chart (inline SVG) of the tables default.htm lists as the
+        /// largest by each size, as a pie element of the plan; each table drawn gets the colour
+        /// of its slice in _pie_&lt;size&gt;, for the legend.
+        /// </summary>
+        private void AddPieCharts(XmlDocument xml, XmlElement plan, string databaseName)
+        {
+            OnProgress(new ProgressEventArgs(string.Format(strings.msg_DrawingPieCharts, databaseName)));
+            foreach (string a in new string[] { "rowcount", "datasizeKB", "datasizeMB" })
+            {
+                // the ten largest, as the stylesheet sorts them
+                List<KeyValuePair<XmlElement, double>> tables = new List<KeyValuePair<XmlElement, double>>();
+                foreach (XmlElement t in xml.SelectNodes("/*/table[@_page]"))
+                {
+                    double size;
+                    if (double.TryParse(t.GetAttribute(a), NumberStyles.Float, CultureInfo.InvariantCulture, out size) && size > 0)
+                        tables.Add(new KeyValuePair<XmlElement, double>(t, size));
+                }
+                tables = tables.OrderByDescending(t => t.Value).Take(10).ToList();
+                if (tables.Count == 0)
+                    continue;
+
+                double total = tables.Sum(t => t.Value), start = 0;
+                StringBuilder svg = new StringBuilder("<svg xmlns=\"http://www.w3.org/2000/svg\" width=\"160\" height=\"160\">");
+                for (int i = 0; i < tables.Count; i++)
+                {
+                    double end = start + tables[i].Value / total * 2 * Math.PI;
+                    if (tables.Count == 1)
+                        svg.AppendFormat("<circle cx=\"80\" cy=\"80\" r=\"78\" fill=\"{0}\"/>", pieColors[i]);
+                    else
+                        svg.AppendFormat(CultureInfo.InvariantCulture, "<path d=\"M80,80 L{0:0.##},{1:0.##} A78,78 0 {2},1 {3:0.##},{4:0.##} Z\" fill=\"{5}\" stroke=\"#fff\"/>",
+                            80 + 78 * Math.Sin(start), 80 - 78 * Math.Cos(start), end - start > Math.PI ? 1 : 0, 80 + 78 * Math.Sin(end), 80 - 78 * Math.Cos(end), pieColors[i]);
+                    tables[i].Key.SetAttribute("_pie_" + a, pieColors[i]);
+                    start = end;
+                }
+                XmlElement pie = xml.CreateElement("pie");
+                pie.SetAttribute("a", a);
+                pie.InnerText = svg.Append("</svg>").ToString();
+                plan.AppendChild(pie);
+            }
+        }
+
+        /// <summary>
+        /// For DrawSvg and DrawVml: the dependency graph of each object page, as _graph: what the
+        /// object depends on in rows of ItemsPerRow above it, its dependents in rows below, each a
+        /// box linked to its page and labelled with its name cut to MaxLabelLength, in
+        /// IconFontSize. The same boxes are drawn in SVG and in VML, the VML for Internet Explorer
+        /// and the CHM only, the SVG then for the other browsers only.
+        /// </summary>
+        private void AddDependencyGraphs(XmlDocument xml, Platform platform, string serverName, string databaseName)
+        {
+            Dictionary<string, string> pages = new Dictionary<string, string>();
+            Dictionary<string, List<string[]>> dependsOn = new Dictionary<string, List<string[]>>();
+            Dictionary<string, List<string[]>> dependents = new Dictionary<string, List<string[]>>();
+            foreach (XmlElement e in xml.SelectNodes("//*[@_page and @name]"))
+            {
+                if (!pages.ContainsKey(e.GetAttribute("name")))
+                    pages[e.GetAttribute("name")] = e.GetAttribute("_page");
+            }
+            foreach (XmlElement d in xml.SelectNodes("//dependency"))
+            {
+                AddDependency(dependsOn, d.GetAttribute("dependentObjectName"), d.GetAttribute("objName"), d.GetAttribute("xtype"));
+                AddDependency(dependents, d.GetAttribute("objName"), d.GetAttribute("dependentObjectName"), d.GetAttribute("dependentObjectType"));
+            }
+
+            int f = IconFontSize, h = 2 * f + 6, gap = 2 * f;
+            foreach (XmlElement e in xml.SelectNodes("//*[@_page and @name]"))
+            {
+                string name = e.GetAttribute("name");
+                List<string[]> above = dependsOn.ContainsKey(name) ? dependsOn[name].FindAll(d => !Util.IsObjectExcluded(d[0], d[1], databaseName, serverName, platform, configInfo, xml)) : new List<string[]>();
+                List<string[]> below = dependents.ContainsKey(name) ? dependents[name].FindAll(d => !Util.IsObjectExcluded(d[0], d[1], databaseName, serverName, platform, configInfo, xml)) : new List<string[]>();
+                if (above.Count + below.Count == 0)
+                    continue;
+
+                // the boxes, row by row: the object's row between the rows of the others
+                List<string[]> centre = new List<string[]> { new string[] { name, e.HasAttribute("xtype") ? e.GetAttribute("xtype") : e.Name } };
+                List<string[]> all = above.Concat(centre).Concat(below).ToList();
+                int perRow = Math.Max(1, ItemsPerRow), w = all.Max(d => Math.Min(d[0].Length, MaxLabelLength + 3)) * f * 6 / 10 + f;
+                int width = Math.Min(perRow, Math.Max(above.Count, below.Count)) * (w + gap) + gap, height = gap;
+                List<int[]> boxes = new List<int[]>();
+                foreach (List<string[]> group in new List<string[]>[] { above, centre, below })
+                {
+                    for (int i = 0; i < group.Count; i += perRow, height += h + gap)
+                    {
+                        int inRow = Math.Min(perRow, group.Count - i);
+                        for (int j = 0; j < inRow; j++)
+                            boxes.Add(new int[] { (width - inRow * (w + gap) + gap) / 2 + j * (w + gap), height });
+                    }
+                }
+
+                StringBuilder svg = new StringBuilder(), vml = new StringBuilder();
+                svg.AppendFormat("<svg xmlns=\"http://www.w3.org/2000/svg\" xmlns:xlink=\"http://www.w3.org/1999/xlink\" width=\"{0}\" height=\"{1}\" font-family=\"Verdana, Arial, sans-serif\" font-size=\"{2}\">", width, height, f);
+                vml.AppendFormat("<v:group style=\"position:relative;width:{0}px;height:{1}px\" coordsize=\"{0},{1}\">", width, height);
+                int[] c = boxes[above.Count];
+                for (int i = 0; i < all.Count; i++)
+                {
+                    if (i != above.Count)
+                    {
+                        int y = i < above.Count ? boxes[i][1] + h : boxes[i][1];
+                        svg.AppendFormat("<line x1=\"{0}\" y1=\"{1}\" x2=\"{2}\" y2=\"{3}\" stroke=\"#808080\"/>", boxes[i][0] + w / 2, y, c[0] + w / 2, i < above.Count ? c[1] : c[1] + h);
+                        vml.AppendFormat("<v:line from=\"{0},{1}\" to=\"{2},{3}\" strokecolor=\"#808080\"/>", boxes[i][0] + w / 2, y, c[0] + w / 2, i < above.Count ? c[1] : c[1] + h);
+                    }
+                }
+                for (int i = 0; i < all.Count; i++)
+                {
+                    string n = all[i][0], text = Util.FixStringForXml(n.Length > MaxLabelLength ? n.Substring(0, MaxLabelLength) + "..." : n);
+                    string href = i == above.Count || !pages.ContainsKey(n) ? null : Util.FixStringForXml(pages[n]);
+                    string color = Util.GetColorFromXtype(all[i][1]), title = Util.FixStringForXml(n + " (" + Util.GetFriendlyNameFromXtype(all[i][1]) + ")");
+                    svg.Append(href == null ? "<g>" : "<a xlink:href=\"" + href + "\">");
+                    svg.AppendFormat("<title>{0}</title><rect x=\"{1}\" y=\"{2}\" width=\"{3}\" height=\"{4}\" fill=\"{5}\" stroke=\"{6}\"/><text x=\"{7}\" y=\"{8}\" text-anchor=\"middle\">{9}</text>",
+                        title, boxes[i][0], boxes[i][1], w, h, color, i == above.Count ? "#000000" : "#404040", boxes[i][0] + w / 2, boxes[i][1] + h / 2 + f / 3, text);
+                    svg.Append(href == null ? "</g>" : "</a>");
+                    vml.AppendFormat("<v:rect style=\"position:absolute;left:{0}px;top:{1}px;width:{2}px;height:{3}px\" fillcolor=\"{4}\" strokecolor=\"{5}\" title=\"{6}\"{7}><v:textbox inset=\"0,2px,0,0\" style=\"font-size:{8}px;text-align:center\">{9}</v:textbox></v:rect>",
+                        boxes[i][0], boxes[i][1], w, h, color, i == above.Count ? "#000000" : "#404040", title, href == null ? "" : " href=\"" + href + "\"", f, text);
+                }
+                svg.Append("</svg>");
+                vml.Append("</v:group>");
+
+                e.SetAttribute("_graph", (DrawVml ? "<!--[if IE]>" + vml + "<![endif]-->" : "")
+                    + (DrawSvg && DrawVml ? "<!--[if !IE]><!-->" + svg + "<!--<![endif]-->" : DrawSvg ? svg.ToString() : ""));
+            }
+        }
+
+        /// <summary>Adds an object (name and xtype) to the list of another, once.</summary>
+        private static void AddDependency(Dictionary<string, List<string[]>> lists, string owner, string name, string xtype)
+        {
+            if (!lists.ContainsKey(owner))
+                lists[owner] = new List<string[]>();
+            if (!lists[owner].Exists(d => d[0] == name))
+                lists[owner].Add(new string[] { name, xtype });
+        }
+
+        /// <summary>
+        /// For EditExtendedProperties (with EditExtendedPropertiesPage) and DetailsHandler: the
+        /// address of each object page's links to them, as _edit and _details, with the server,
+        /// database, object name and type in the query.
+        /// </summary>
+        private void AddObjectLinks(XmlDocument xml, string serverName, string databaseName)
+        {
+            bool edit = EditExtendedProperties && !string.IsNullOrEmpty(EditExtendedPropertiesPage);
+            if (!edit && string.IsNullOrEmpty(DetailsHandler))
+                return;
+            foreach (XmlElement e in xml.SelectNodes("//*[@_page]"))
+            {
+                string query = string.Format("server={0}&database={1}&object={2}&type={3}", Uri.EscapeDataString(serverName), Uri.EscapeDataString(databaseName),
+                    Uri.EscapeDataString(e.HasAttribute("name") ? e.GetAttribute("name") : e.GetAttribute("Name")), Uri.EscapeDataString(e.HasAttribute("xtype") ? e.GetAttribute("xtype") : e.Name));
+                if (edit)
+                    e.SetAttribute("_edit", EditExtendedPropertiesPage + (EditExtendedPropertiesPage.Contains("?") ? "&" : "?") + query);
+                if (!string.IsNullOrEmpty(DetailsHandler))
+                    e.SetAttribute("_details", DetailsHandler + (DetailsHandler.Contains("?") ? "&" : "?") + query);
+            }
+        }
+
+        #endregion
+
         #region Transform
 
         /// <summary>
@@ -442,6 +620,7 @@ namespace Syrenor.SqlSpec
             args.AddParam("preserveSpaces", "", PreserveFormattingOnExtendedProps ? 1 : 0);
             args.AddParam("drawTabular", "", DrawTabular ? 1 : 0);
             args.AddParam("imageDir", "", Path.Combine(OutputDirectory, "images"));
+            args.AddParam("detailsTarget", "", DetailsTarget ?? string.Empty);
 
             // the html output method writes the meta tag naming the encoding
             Encoding encoding = Encoding.GetEncoding(string.IsNullOrEmpty(Charset) ? "utf-8" : Charset);

@@ -608,8 +608,16 @@ namespace Syrenor.SqlSpec
         /// </summary>
         partial void WriteExternalObjectPages();
 
+        /// <summary>
+        /// Reports progress, and appends it to SqlSpec.log in LogDirectory when one is given.
+        /// </summary>
         private void OnProgress(ProgressEventArgs e)
         {
+            if (!string.IsNullOrEmpty(LogDirectory))
+            {
+                Directory.CreateDirectory(LogDirectory);
+                File.AppendAllText(Path.Combine(LogDirectory, "SqlSpec.log"), string.Format("{0} - {1}{2}", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), e.ProgressText, Environment.NewLine));
+            }
             if (Progress != null)
             {
                 Progress(this, e);

@@ -21,6 +21,7 @@
   <xsl:param name="preserveSpaces" select="0"/>
   <xsl:param name="drawTabular" select="0"/>
   <xsl:param name="imageDir"/>
+  <xsl:param name="detailsTarget"/>
 
   <xsl:key name="s" match="_plan/s" use="@n"/>
   <xsl:key name="page" match="*[@_page]" use="@name | @Name"/>
@@ -58,7 +59,7 @@
     <xsl:param name="file"/>
     <xsl:param name="title"/>
     <xsl:comment>sqlspec-page:<xsl:value-of select="$file"/></xsl:comment>
-    <html>
+    <html xmlns:v="urn:schemas-microsoft-com:vml">
       <head>
         <title><xsl:value-of select="$title"/></title>
         <link rel="stylesheet" type="text/css" href="../sqlspec.css"/>
@@ -107,13 +108,18 @@
     <xsl:param name="a"/>
     <xsl:param name="k"/>
     <xsl:variable name="t" select="table[@_page and @*[name() = $a] > 0]"/>
+    <xsl:variable name="pie" select="_plan/pie[@a = $a]"/>
     <xsl:if test="$t and not(contains($hide, concat(' ', $a, ' ')))">
       <h2><xsl:value-of select="key('s', $k)"/></h2>
+      <xsl:if test="$pie"><div class="pie"><xsl:value-of select="$pie" disable-output-escaping="yes"/></div></xsl:if>
       <table class="grid">
         <xsl:for-each select="$t">
           <xsl:sort select="@*[name() = $a]" data-type="number" order="descending"/>
           <xsl:if test="position() &lt;= 10">
-            <tr><td><a href="{@_page}"><xsl:value-of select="@name"/></a></td><td class="n"><xsl:value-of select="@*[name() = $a]"/></td></tr>
+            <tr>
+              <xsl:if test="$pie"><td style="background-color: {@*[name() = concat('_pie_', $a)]}">&#160;&#160;</td></xsl:if>
+              <td><a href="{@_page}"><xsl:value-of select="@name"/></a></td><td class="n"><xsl:value-of select="@*[name() = $a]"/></td>
+            </tr>
           </xsl:if>
         </xsl:for-each>
       </table>
@@ -134,6 +140,12 @@
     <xsl:variable name="parent"><xsl:if test="count(ancestor::*) > 1"><xsl:value-of select="../@name"/></xsl:if></xsl:variable>
     <xsl:variable name="eps" select="key('ep', concat($parent, '|', @name))[@propName != $descProp][$propFilter = '' or contains($propFilter, concat('|', @propName, '|'))]"/>
     <xsl:call-template name="description"/>
+    <xsl:if test="@_edit or @_details">
+      <div class="links">
+        <xsl:if test="@_edit"><a href="{@_edit}" target="{$detailsTarget}">edit extended properties</a> </xsl:if>
+        <xsl:if test="@_details"><a href="{@_details}" target="{$detailsTarget}">details</a></xsl:if>
+      </div>
+    </xsl:if>
     <xsl:call-template name="properties"/>
     <xsl:if test="$eps">
       <h2><xsl:value-of select="key('s', 'ExtendedProperties')"/></h2>
@@ -165,12 +177,15 @@
     </xsl:for-each>
     <xsl:variable name="graph" select="substring-before(@_page, '.htm')"/>
     <xsl:variable name="drawn" select="$imageDir != '' and h:FileExists($imageDir, concat($graph, '.png')) = 1"/>
-    <xsl:if test="$drawn">
+    <xsl:if test="$drawn or @_graph">
       <h2><xsl:value-of select="key('s', 'DependencyGraph')"/></h2>
+    </xsl:if>
+    <xsl:if test="$drawn">
       <img src="../images/{$graph}.png" usemap="#{$graph}"/>
       <xsl:value-of select="h:GetFileContentsAsString(concat($imageDir, '/', $graph, '.map'))" disable-output-escaping="yes"/>
     </xsl:if>
-    <xsl:if test="$drawTabular = 1 or not($drawn)">
+    <xsl:if test="not($drawn) and @_graph"><div class="graph"><xsl:value-of select="@_graph" disable-output-escaping="yes"/></div></xsl:if>
+    <xsl:if test="$drawTabular = 1 or not($drawn or @_graph)">
       <xsl:call-template name="dependencies"><xsl:with-param name="d" select="key('dependsOn', @name)"/><xsl:with-param name="k" select="'DependsOn_LC'"/><xsl:with-param name="name" select="'objName'"/><xsl:with-param name="type" select="'xtype'"/></xsl:call-template>
       <xsl:call-template name="dependencies"><xsl:with-param name="d" select="key('dependents', @name)"/><xsl:with-param name="k" select="'Dependents_LC'"/><xsl:with-param name="name" select="'dependentObjectName'"/><xsl:with-param name="type" select="'dependentObjectType'"/></xsl:call-template>
     </xsl:if>
