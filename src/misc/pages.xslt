@@ -142,7 +142,7 @@
     <xsl:call-template name="description"/>
     <xsl:if test="@_edit or @_details">
       <div class="links">
-        <xsl:if test="@_edit"><a href="{@_edit}" target="{$detailsTarget}">edit extended properties</a> </xsl:if>
+        <xsl:if test="@_edit"><a href="{@_edit}" target="{$detailsTarget}">edit extended properties</a><xsl:text> </xsl:text></xsl:if>
         <xsl:if test="@_details"><a href="{@_details}" target="{$detailsTarget}">details</a></xsl:if>
       </div>
     </xsl:if>
