@@ -593,18 +593,18 @@ namespace Syrenor.SqlSpec
 		private void PopulateControls()
 		{
 			// read registry first
-			charset.SelectedItem = Util.GetRegistryConfig("charset", "utf-8");
-			sampleSortOrder.SelectedItem = Util.GetRegistryConfig("sampleSortOrder", "none");
-			chmName.Text = Util.GetRegistryConfig("chmName", "");
-			iconsPerRow.Text = Util.GetRegistryConfig("iconsPerRow", "4");
-			maxCharsInSampleCell.Text = Util.GetRegistryConfig("maxCharsInSampleCell", "100");
-			sampleRowsTable.Text = Util.GetRegistryConfig("sampleRowsTable", "0");
-			labelLength.Text = Util.GetRegistryConfig("labelLength", "24");
-            whatsNew.Text = Util.GetRegistryConfig("whatsNew", "0");
-			timeout.Text = Util.GetRegistryConfig("timeout", "0");
-			threads.Text = Util.GetRegistryConfig("threads", "1");
-			spacesPerTab.Text = Util.GetRegistryConfig("spacesPerTab", "0");
-			iconFontSize.Text = Util.GetRegistryConfig("iconFontSize", "10");
+			charset.SelectedItem = Util.GetRegistryConfig("Charset", "utf-8");
+			sampleSortOrder.SelectedItem = Util.GetRegistryConfig("SampleSortOrder", "none");
+			chmName.Text = Util.GetRegistryConfig("ChmName", "");
+			iconsPerRow.Text = Util.GetRegistryConfig("IconsPerRow", "4");
+			maxCharsInSampleCell.Text = Util.GetRegistryConfig("MaxCharsInSampleCell", "100");
+			sampleRowsTable.Text = Util.GetRegistryConfig("SampleRowsTable", "0");
+			labelLength.Text = Util.GetRegistryConfig("LabelLength", "24");
+            whatsNew.Text = Util.GetRegistryConfig("WhatsNew", "0");
+			timeout.Text = Util.GetRegistryConfig("Timeout", "0");
+			threads.Text = Util.GetRegistryConfig("Threads", "1");
+			spacesPerTab.Text = Util.GetRegistryConfig("SpacesPerTab", "0");
+			iconFontSize.Text = Util.GetRegistryConfig("IconFontSize", "10");
 
 			// checkboxes
 			preserveTags.Checked = Util.GetRegistryConfig("PreserveTags", "0") == "1";

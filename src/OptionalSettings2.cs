@@ -34,10 +34,10 @@ namespace Syrenor.SqlSpec
         /// </summary>
         private void PopulateControls()
         {
-            configFile.Text = Util.GetRegistryConfig("configFile", "");
-            outputPath.Text = Util.GetRegistryConfig("outputPath", Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "output"));
-            descriptionPropertyName.Text = Util.GetRegistryConfig("descriptionPropertyName", "MS_Description");
-            propertyFilter.Text = Util.GetRegistryConfig("propertyFilter", "");
+            configFile.Text = Util.GetRegistryConfig("ConfigFile", "");
+            outputPath.Text = Util.GetRegistryConfig("OutputPath", Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "output"));
+            descriptionPropertyName.Text = Util.GetRegistryConfig("DescriptionPropertyName", "MS_Description");
+            propertyFilter.Text = Util.GetRegistryConfig("PropertyFilter", "");
             // Goes through the DateTimeFormat setter, so a stored code that is not in the list
             // selects the first entry instead of failing.
             DateTimeFormat = Convert.ToInt32(Util.GetRegistryConfig("dateTimeFormat", "100"));

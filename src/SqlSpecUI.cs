@@ -692,6 +692,9 @@ namespace Syrenor.SqlSpec {
 			stylesheet = Convert.ToString(GetConfigValue(config, "Stylesheet", stylesheet));
 			// An unset package password becomes an empty string here, not null.
 			ssisPackagePassword = Convert.ToString(GetConfigValue(config, "SsisPackagePassword", ssisPackagePassword));
+			maxThreads = Convert.ToInt32(GetConfigValue(config, "Threads", maxThreads));
+			spacesPerTab = Convert.ToInt32(GetConfigValue(config, "SpacesPerTab", spacesPerTab));
+			iconFontSize = Convert.ToInt32(GetConfigValue(config, "IconFontSize", iconFontSize));
 			
 			// Only ConnectionString children of these elements are read. Other child elements are
 			// ignored.
@@ -713,6 +716,7 @@ namespace Syrenor.SqlSpec {
 			AddConnectionStrings(config, "Access", accessConnectionStrings);
 			AddConnectionStrings(config, "Polyhedra", polyConnectionStrings);
 			AddConnectionStrings(config, "VistaDB", vistaConnectionStrings);
+			AddConnectionStrings(config, "RaimaRDM", raimaOdbcConnectionStrings);
 			// Report server, SSIS and DTSX entries are not URL or file connection strings for the
 			// cleaner, so they are kept exactly as written.
 			AddConnectionStrings(config, "ReportServer", ssrsConnectionStrings, false);
