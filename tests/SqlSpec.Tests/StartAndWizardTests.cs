@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -11,7 +12,7 @@ namespace Syrenor.SqlSpec.Tests
 {
     /// <summary>
     /// The program as a user starts it: SqlSpec.exe under mono for the command line, the wizard's
-    /// forms in this process on an STA thread.
+    /// forms in this process on an STA thread, with the dialogs they open answered as a user would.
     /// </summary>
     public class StartAndWizardTests
     {
@@ -21,11 +22,11 @@ namespace Syrenor.SqlSpec.Tests
             License.SignEula();
         }
 
-        private static string Exe { get { return typeof(PanelWizard).Assembly.Location; } }
+        #region Helpers
 
         private static int Run(out string output, params string[] args)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + Exe + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")));
+            ProcessStartInfo psi = new ProcessStartInfo("mono", "\"" + typeof(PanelWizard).Assembly.Location + "\" " + string.Join(" ", args.Select(a => "\"" + a + "\"")));
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
             using (Process p = Process.Start(psi))
@@ -36,8 +37,22 @@ namespace Syrenor.SqlSpec.Tests
             }
         }
 
+        private static string NewDirectory(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), name);
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
+            return dir;
+        }
+
+        private static bool Documented(string outputDirectory, string table)
+        {
+            return Directory.GetFiles(outputDirectory, "table_public." + table + ".htm", SearchOption.AllDirectories).Length > 0;
+        }
+
         /// <summary>
-        /// Runs the action on an STA thread with a message loop, as Application.Run gives the wizard.
+        /// Runs the action on an STA thread, as Main gives the wizard.
         /// </summary>
         private static void OnSta(Action action)
         {
@@ -63,13 +78,81 @@ namespace Syrenor.SqlSpec.Tests
             typeof(PanelWizard).GetMethod(handler, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(wizard, new object[] { null, null });
         }
 
+        private static Control Find(Control parent, Func<Control, bool> isIt)
+        {
+            foreach (Control c in parent.Controls)
+            {
+                if (isIt(c))
+                    return c;
+                Control found = Find(c, isIt);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        private static void Click(Form form, string text)
+        {
+            ((Button)Find(form, c => c is Button && c.Text.Replace("&", "") == text)).PerformClick();
+        }
+
         /// <summary>
-        /// What the wizard's Progress page shows.
+        /// Once a dialog that the code under test shows is open, runs the action on it.
         /// </summary>
+        private static void WhenShown(Func<Form, bool> isIt, Action<Form> action)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += (s, e) =>
+            {
+                Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(isIt);
+                if (f == null)
+                    return;
+                timer.Stop();
+                action(f);
+            };
+            timer.Start();
+        }
+
+        /// <summary>
+        /// The wizard open on a PostgreSQL database (Connections I) and an output folder, with no
+        /// project file and no browser opened at the end.
+        /// </summary>
+        private static PanelWizard NewWizard(string connectionString, string outputDirectory)
+        {
+            PanelWizard wizard = new PanelWizard(new string[0]);
+            wizard.Show();
+            wizard.optionalSettings2.ConfigFile = "";
+            wizard.optionalSettings2.OutputPath = outputDirectory;
+            Field<CheckBox>(wizard.optionalSettings1, "viewChmOnCompletion").Checked = false;
+            wizard.connectionStringsControl1.PostgresqlConnectionStrings = connectionString;
+            return wizard;
+        }
+
+        /// <summary>
+        /// Clicks Go, says No to downloading the help compiler (there is none here), and waits
+        /// for the run to finish.
+        /// </summary>
+        private static void Go(PanelWizard wizard)
+        {
+            Button go = Field<Button>(wizard, "go");
+            WhenShown(f => f.GetType().Name == "MessageBoxForm", f => Click(f, "No"));
+            go.PerformClick();
+            DateTime until = DateTime.Now.AddMinutes(3);
+            while (!go.Enabled && DateTime.Now < until)
+            {
+                Application.DoEvents();
+                Thread.Sleep(50);
+            }
+            Application.DoEvents();
+        }
+
         private static string Progress(PanelWizard wizard)
         {
             return Field<RichTextBox>(wizard.progressControl, "progress").Text;
         }
+
+        #endregion
 
         [Fact]
         public void Help_PrintsUsageAndExits1()
@@ -87,78 +170,57 @@ namespace Syrenor.SqlSpec.Tests
         }
 
         [Fact]
-        public void Wizard_OpensWithSevenPages()
+        public void CommandLine_DocumentsPostgreSqlDatabase()
         {
+            string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_cli", "CREATE TABLE customer (id int PRIMARY KEY)");
+            string dir = NewDirectory("sqlspec_gui_cli");
+            string output;
+            Assert.Equal(0, Run(out output, "/PG", cs, "/o", dir, "/PGDUMP", "pg_dump"));
+            Assert.True(Documented(dir, "customer"), output);
+        }
+
+        [Fact]
+        public void Wizard_OpensWithSevenPages_AndGoDocumentsPostgreSql()
+        {
+            string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_go", "CREATE TABLE customer (id int PRIMARY KEY)");
+            string dir = NewDirectory("sqlspec_gui_go");
             OnSta(() =>
             {
-                using (PanelWizard wizard = new PanelWizard(new string[0]))
+                using (PanelWizard wizard = NewWizard(cs, dir))
                 {
-                    wizard.Show();
-                    Application.DoEvents();
-                    Panel panel = Field<Panel>(wizard, "panel");
-                    Assert.Equal(7, panel.Controls.Count);
-                    Assert.True(wizard.connectionStringsControl1.Visible);
+                    Assert.Equal(7, Field<Panel>(wizard, "panel").Controls.Count);
+                    Go(wizard);
+                    Assert.True(Documented(dir, "customer"), Progress(wizard));
                 }
             });
         }
 
-        /// <summary>
-        /// Once a form of type T is open (a modal dialog that the code under test shows), runs
-        /// the action on it.
-        /// </summary>
-        private static void WhenShown(Func<Form, bool> isIt, Action<Form> action)
-        {
-            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
-            timer.Interval = 100;
-            timer.Tick += (s, e) =>
-            {
-                Form f = Application.OpenForms.Cast<Form>().FirstOrDefault(isIt);
-                if (f == null)
-                    return;
-                timer.Stop();
-                action(f);
-            };
-            timer.Start();
-        }
-
-        private static Control Find(Control parent, Func<Control, bool> isIt)
-        {
-            foreach (Control c in parent.Controls)
-            {
-                if (isIt(c))
-                    return c;
-                Control found = Find(c, isIt);
-                if (found != null)
-                    return found;
-            }
-            return null;
-        }
-
         [Fact]
-        public void ChooseObjects_ListsTheTables_AndOneMovedOutIsExcluded()
+        public void ChooseObjects_ListsTheTables_AndOneMovedOutIsLeftOut()
         {
             string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_objects",
                 "CREATE TABLE customer (id int PRIMARY KEY)", "CREATE TABLE orders (id int PRIMARY KEY)");
+            string dir = NewDirectory("sqlspec_gui_objects");
             OnSta(() =>
             {
-                using (PanelWizard wizard = new PanelWizard(new string[0]))
+                using (PanelWizard wizard = NewWizard(cs, dir))
                 {
-                    wizard.Show();
-                    wizard.connectionStringsControl1.PostgresqlConnectionStrings = cs;
                     string[] listed = null;
                     WhenShown(f => f is MultiSelect, f =>
                     {
                         ListBox left = (ListBox)f.Controls["left"];
                         listed = left.Items.Cast<object>().Select(o => o.ToString()).ToArray();
                         left.SelectedItem = left.Items.Cast<object>().First(o => o.ToString().EndsWith(".orders"));
-                        ((Button)f.Controls["moveRight"]).PerformClick();
-                        ((Button)f.Controls["ok"]).PerformClick();
+                        Click(f, ">");
+                        Click(f, "OK");
                     });
                     ShowPage(wizard, "objects_LinkClicked");
                     Field<Button>(wizard.objectsControl, "excludeObjects").PerformClick();
-
                     Assert.Contains(listed, o => o.EndsWith(".customer"));
-                    Assert.Equal("orders", Assert.Single(wizard.objectsControl.Excluded).name.Split('.').Last());
+
+                    Go(wizard);
+                    Assert.True(Documented(dir, "customer"), Progress(wizard));
+                    Assert.False(Documented(dir, "orders"));
                 }
             });
         }
@@ -167,35 +229,29 @@ namespace Syrenor.SqlSpec.Tests
         public void BatchFile_RunsAgainFromTheCommandLine()
         {
             string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_batch", "CREATE TABLE invoice (id int PRIMARY KEY)");
-            string dir = Path.Combine(Path.GetTempPath(), "sqlspec_gui_batch");
-            if (Directory.Exists(dir))
-                Directory.Delete(dir, true);
-            Directory.CreateDirectory(dir);
+            string dir = NewDirectory("sqlspec_gui_batch");
             string ssproj = Path.Combine(dir, "invoice.ssproj");
             OnSta(() =>
             {
-                using (PanelWizard wizard = new PanelWizard(new string[0]))
+                using (PanelWizard wizard = NewWizard(cs, Path.Combine(dir, "output")))
                 {
-                    wizard.Show();
-                    wizard.connectionStringsControl1.PostgresqlConnectionStrings = cs;
-                    wizard.optionalSettings2.OutputPath = Path.Combine(dir, "output");
-                    Field<TextBox>(wizard.optionalSettings1, "encryptionKey").Text = "";
                     WhenShown(f => f.Text == "Save SqlSpec .ssproj file", f =>
                     {
                         Find(f, c => c is ComboBox && c.Text == "").Text = ssproj;
-                        ((Button)Find(f, c => c is Button && c.Text.Replace("&", "") == "Save")).PerformClick();
+                        Click(f, "Save");
                     });
-                    WhenShown(f => f.Text == "Please enter encryption key", f => ((Button)Find(f, c => c is Button && c.Text.Replace("&", "") == "No")).PerformClick());
+                    // the connection string holds a password: go on without an encryption key
+                    WhenShown(f => f.Text == "Please enter encryption key", f => Click(f, "No"));
                     ShowPage(wizard, "options_LinkClicked");
                     Field<Button>(wizard.optionalSettings1, "generateBatchFile").PerformClick();
                     Assert.True(File.Exists(ssproj + ".bat"), Progress(wizard));
                 }
             });
 
-            string bat = File.ReadAllText(ssproj + ".bat");
-            Assert.Contains("/d \"" + ssproj + "\"", bat);
+            Assert.Contains("/d \"" + ssproj + "\"", File.ReadAllText(ssproj + ".bat"));
             string output;
             Assert.Equal(0, Run(out output, "/d", ssproj));
+            Assert.True(Documented(Path.Combine(dir, "output"), "invoice"), output);
         }
 
         [Fact]
@@ -207,7 +263,7 @@ namespace Syrenor.SqlSpec.Tests
                 {
                     ek.Show();
                     ek.Controls["licensee"].Text = "someone@mail.example";
-                    ek.Controls["key"].Text = Convert.ToBase64String(System.Text.Encoding.ASCII.GetBytes("nobody@mail.example2000-01-01"));
+                    ek.Controls["key"].Text = Convert.ToBase64String(Encoding.ASCII.GetBytes("nobody@mail.example2000-01-01"));
                     ((Button)ek.Controls["ok"]).PerformClick();
                     Assert.NotEqual(DialogResult.OK, ek.DialogResult);
                     Assert.NotEqual("", ek.Controls["message"].Text);
