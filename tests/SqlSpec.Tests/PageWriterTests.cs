@@ -1,0 +1,33 @@
+using System.IO;
+using Xunit;
+
+namespace Syrenor.SqlSpec.Tests
+{
+    public class PageWriterTests
+    {
+        [Fact]
+        public void FullRun_WritesHomeSummaryAndTablePagesWithColumnsAndForeignKey()
+        {
+            string cs = TestDatabases.CreatePgDatabase("sqlspec_html_pages",
+                "CREATE TABLE customer (id int PRIMARY KEY, name varchar(40))",
+                "CREATE TABLE orders (id int PRIMARY KEY, customer_id int REFERENCES customer(id))");
+            string output = Path.Combine(Path.GetTempPath(), "sqlspec_html_output");
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
+            Directory.CreateDirectory(output);
+
+            // the command line's defaults, with /o
+            DatabaseSpecGenerator g = new DatabaseSpecGenerator { OutputDirectory = output, PgDumpPath = "pg_dump" };
+            g.AddPostgreConnectionString(cs);
+            g.GenerateSpec();
+
+            string folder = Directory.GetDirectories(output, "PostgreSQL.*")[0];
+            Assert.True(File.Exists(Path.Combine(folder, "default.htm")));
+            Assert.Contains("orders", File.ReadAllText(Path.Combine(folder, "allTables.htm")));
+            Assert.True(File.Exists(Path.Combine(folder, "table_" + Util.FixUpFileName("public.customer") + ".htm")));
+            string orders = File.ReadAllText(Path.Combine(folder, "table_" + Util.FixUpFileName("public.orders") + ".htm"));
+            Assert.Contains(">customer_id<", orders);
+            Assert.Contains("<a href=\"table_" + Util.FixUpFileName("public.customer") + ".htm\">", orders);
+        }
+    }
+}
