@@ -613,6 +613,17 @@ from sys.endpoints e
 order by e.name";
 
         /// <summary>
+        /// The objects the wizard offers for exclusion, named as GetXml names them.
+        /// </summary>
+        private const string allObjectsQuery = @"
+select coalesce(@@servername, convert(sysname, serverproperty('ServerName'))), db_name(), rtrim(o.type), '[' + s.name + '].[' + o.name + ']'
+from sys.objects o
+join sys.schemas s on s.schema_id = o.schema_id
+where o.is_ms_shipped = 0
+and (o.type in ('U','V','P','X','PC','FN','IF','TF','FS','FT','AF','R','SN') or (o.type = 'D' and o.parent_object_id = 0))
+order by 3, 4";
+
+        /// <summary>
         /// The elements that carry an object_id as id, for attaching children and code.
         /// </summary>
         private const string objectsXPath = "/database/table | /database/procedure | /database/rule | /database/default | /database/synonym | /database/trigger | /database/table/trigger";
@@ -1072,6 +1083,33 @@ order by e.name";
                 // No XPaths: the code of views, procedures, functions and triggers is parsed.
                 Util.FetchDependenciesUsingRegularExpressions(xml, null, platform);
             }
+        }
+
+        /// <summary>
+        /// The objects of every connection string in the list, split on delim; a connection that
+        /// fails throws.
+        /// </summary>
+        internal static List<DatabaseObject> GetAllObjects(string connectionStrings, char delim)
+        {
+            List<DatabaseObject> list = new List<DatabaseObject>();
+            if (!string.IsNullOrEmpty(connectionStrings))
+            {
+                foreach (string connstr in connectionStrings.Split(delim))
+                {
+                    using (SqlConnection conn = new SqlConnection(connstr))
+                    using (SqlCommand cmd = conn.CreateCommand())
+                    {
+                        conn.Open();
+                        cmd.CommandText = allObjectsQuery;
+                        using (IDataReader r = cmd.ExecuteReader())
+                        {
+                            while (r.Read())
+                                list.Add(new DatabaseObject(Platform.SqlServer, Util.ReplaceInvalidChars(r.GetString(0)), r.GetString(1), r.GetString(2), r.GetString(3)));
+                        }
+                    }
+                }
+            }
+            return list;
         }
 
         /// <summary>

@@ -718,7 +718,7 @@ namespace Syrenor.SqlSpec
         internal static List<DatabaseObject> GetAllObjects(IConnectionStringProvider provider)
         {
             List<DatabaseObject> objects = new List<DatabaseObject>();
-            // SQL Server joins here once SqlServerDoc lists its objects.
+            objects.AddRange(SqlServerDoc.GetAllObjects(provider.SqlServerConnectionStrings, provider.SqlServerDelimiter));
             objects.AddRange(AnalysisServerDoc.GetAllObjects(provider.AsConnectionStrings, provider.AnalysisServerDelimiter));
             objects.AddRange(SsrsDoc.GetAllObjects(provider.ReportServerUrls, provider.ReportServerDelimiter));
             objects.AddRange(OracleDoc.GetAllObjects(provider.OracleConnectionStrings, provider.OracleSchemas, provider.OracleDelimiter));
