@@ -76,6 +76,7 @@ namespace Syrenor.SqlSpec
         {
             switch (platformLabel)
             {
+                case "SQL Server": return new SqlServerExtendedPropertyProvider(connectionString, propName);
                 case "Oracle": return new OracleExtendedPropertyProvider(connectionString);
                 case "PostgreSQL": return new PostgreExtendedPropertyProvider(connectionString);
                 case "DB2": return new DB2ExtendedPropertyProvider(connectionString);
