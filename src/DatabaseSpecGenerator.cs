@@ -267,7 +267,7 @@ namespace Syrenor.SqlSpec
         }
 
         /// <summary>
-        /// Every Oracle connection documents each schema given, one database per schema.
+        /// The schema of the Oracle connection at the same position.
         /// </summary>
         public void AddOracleSchema(string value)
         {
@@ -478,13 +478,12 @@ namespace Syrenor.SqlSpec
                     Document(new MySqlDoc2(c, Timeout, SampleRowsTable, SampleRowsView, MaxCharsForSampleRowCell, ParseXmlComments, WhatsNewHours, DocumentDetail, SampleSortOrder, configInfo), source.Platform);
                     break;
                 case SourceKind.Oracle:
-                    // Each schema is one database; with none, the login's own schema is.
-                    foreach (string schema in oracleSchemas.Count > 0 ? oracleSchemas : new List<string> { null })
-                    {
-                        OracleDoc doc = new OracleDoc(c, Timeout, SampleRowsTable, SampleRowsView, MaxCharsForSampleRowCell, ParseXmlComments, WhatsNewHours, OmitSystemObjects, DocumentDetail, SampleSortOrder, configInfo);
-                        doc.Schema = schema;
-                        Document(doc, source.Platform);
-                    }
+                    // Schemas pair with the Oracle connections by position, as OracleDoc.GetAllObjects
+                    // pairs them; a missing or empty one means the login's own schema.
+                    int oracleIndex = sources.FindAll(s => s.Kind == SourceKind.Oracle).IndexOf(source);
+                    OracleDoc oracleDoc = new OracleDoc(c, Timeout, SampleRowsTable, SampleRowsView, MaxCharsForSampleRowCell, ParseXmlComments, WhatsNewHours, OmitSystemObjects, DocumentDetail, SampleSortOrder, configInfo);
+                    oracleDoc.Schema = oracleIndex < oracleSchemas.Count && !string.IsNullOrEmpty(oracleSchemas[oracleIndex]) ? oracleSchemas[oracleIndex] : null;
+                    Document(oracleDoc, source.Platform);
                     break;
                 case SourceKind.Raima:
                     Document(new RaimaRdmDoc(c, RdmDdlGenPath, RdmDdlGenUser, RdmDdlGenPassword, OmitSystemObjects, SampleRowsTable, SampleRowsView, MaxCharsForSampleRowCell, ParseXmlComments, DocumentDetail, SampleSortOrder, configInfo), source.Platform);

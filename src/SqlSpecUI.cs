@@ -268,7 +268,7 @@ namespace Syrenor.SqlSpec {
 			}
 
 			// start wizard if no command-line
-			if (args.Length == 0 || (args.Length == 1 && args[0] != "/?")) {
+			if (args.Length == 0 || (args.Length == 1 && Array.IndexOf(new string[] { "/help", "-help", "/?", "-?" }, args[0]) < 0)) {
 				consoleMode = false;
 
 				bool parentIsExplorerOrVS = false;

@@ -300,7 +300,7 @@ to the directory where SqlSpec.exe is installed.";
                 }
                 else
                 {
-                    throw new ApplicationException(String.Format("Error occured for MySQL, last query:\r\n\r\n{0}", currentQuery), e);
+                    throw new ApplicationException(String.Format("Error occured for SQLite, last query:\r\n\r\n{0}", currentQuery), e);
                 }
 			}
 

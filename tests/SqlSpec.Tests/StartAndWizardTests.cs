@@ -160,6 +160,9 @@ namespace Syrenor.SqlSpec.Tests
             string output;
             Assert.Equal(1, Run(out output, "/?"));
             Assert.Contains("/PG", output);
+            // Alone, the other help switches print it too rather than open the wizard.
+            Assert.Equal(1, Run(out output, "-help"));
+            Assert.Contains("/PG", output);
         }
 
         [Fact]
