@@ -242,7 +242,9 @@ namespace Syrenor.SqlSpec
 			out Label delimiterLabel, out TextBox delimiter, Button browse, EventHandler browseClick)
 		{
 			System.Drawing.Font regular = new System.Drawing.Font("Trebuchet MS", 8.25F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
+			// Sized first: the anchors of the boxes below keep their distance to this size.
 			GroupBox group = new GroupBox();
+			group.Size = new System.Drawing.Size(741, 64);
 			label = new Label();
 			box = new TextBox();
 			delimiterLabel = new Label();
@@ -286,7 +288,6 @@ namespace Syrenor.SqlSpec
 			group.Font = new System.Drawing.Font("Trebuchet MS", 8.5F, System.Drawing.FontStyle.Bold, System.Drawing.GraphicsUnit.Point, ((byte)(0)));
 			group.ForeColor = System.Drawing.Color.Black;
 			group.Location = new System.Drawing.Point(4, 4 + index * 64);
-			group.Size = new System.Drawing.Size(741, 64);
 			group.TabIndex = index;
 			group.TabStop = false;
 			group.Text = title;
