@@ -192,10 +192,24 @@ namespace Syrenor.SqlSpec.Tests
                 using (PanelWizard wizard = NewWizard(cs, dir))
                 {
                     Assert.Equal(7, Field<Panel>(wizard, "panel").Controls.Count);
+                    // Connections II and III: delimiter boxes and "..." buttons inside their groups
+                    foreach (Control page in new Control[] { wizard.connectionStringsControl2, wizard.connectionStringsControl3 })
+                        foreach (Control group in page.Controls)
+                            foreach (Control c in group.Controls)
+                                Assert.True(c.Right <= group.ClientSize.Width, group.Text + ": " + c.Text);
                     Go(wizard);
                     Assert.True(Documented(dir, "customer"), Progress(wizard));
                 }
             });
+        }
+
+        [Fact]
+        public void Wizard_OutlivesSqlClientPoolPruning()
+        {
+            // Four minutes after start the pool pruning timer of the SqlClient that the SMO probe
+            // loads starts SqlClient's event source; had that failed, the wizard would have died.
+            Type events = typeof(Microsoft.Data.SqlClient.SqlConnection).Assembly.GetType("Microsoft.Data.SqlClient.SqlClientEventSource");
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(events.TypeHandle);
         }
 
         [Fact]
