@@ -44,6 +44,8 @@ namespace Syrenor.SqlSpec
 			this.agreement.Multiline = true;
 			this.agreement.ReadOnly = true;
 			this.agreement.ScrollBars = ScrollBars.Vertical;
+			// Focus starts on "I accept", so the text is not shown all selected.
+			this.agreement.TabStop = false;
 			this.agreement.SetBounds(8, 8, 476, 260);
 			this.agreement.Text = "End User License Agreement\r\n\r\n" +
 				"SqlSpec is licensed, not sold, under the terms of the license agreement that came with this copy.\r\n\r\n" +

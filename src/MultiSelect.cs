@@ -154,9 +154,11 @@ namespace Syrenor.SqlSpec
 			this.rightLabel.SetBounds(376, 8, 300, 16);
 			this.left.Name = "left";
 			this.left.SelectionMode = SelectionMode.MultiExtended;
+			this.left.HorizontalScrollbar = true;
 			this.left.SetBounds(8, 28, 320, 360);
 			this.right.Name = "right";
 			this.right.SelectionMode = SelectionMode.MultiExtended;
+			this.right.HorizontalScrollbar = true;
 			this.right.SetBounds(376, 28, 320, 360);
 			this.moveRight.Name = "moveRight";
 			this.moveRight.Text = ">";
