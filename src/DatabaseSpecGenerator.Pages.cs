@@ -612,7 +612,10 @@ namespace Syrenor.SqlSpec
             args.AddParam("database", "", databaseName);
             args.AddParam("css", "", css);
             args.AddParam("hide", "", hide);
-            args.AddParam("propFilter", "", PropertyFilter.Count == 0 ? string.Empty : "|" + string.Join("|", PropertyFilter.ToArray()) + "|");
+            // the project file's filter, or the wizard's in its place (BuildConfigInfo)
+            XmlNode filter = configInfo.SelectSingleNode("/configInfo/SqlSpec/PropertyFilter");
+            string[] properties = filter == null ? new string[0] : filter.InnerText.Split(',').Select(p => p.Trim()).Where(p => p.Length > 0).ToArray();
+            args.AddParam("propFilter", "", properties.Length == 0 ? string.Empty : "|" + string.Join("|", properties) + "|");
             args.AddParam("descProp", "", DescriptionPropertyName ?? string.Empty);
             args.AddParam("shortNames", "", ShortNames ? 1 : 0);
             args.AddParam("hideServerNames", "", HideServerNames ? 1 : 0);

@@ -29,5 +29,29 @@ namespace Syrenor.SqlSpec.Tests
             Assert.Contains(">customer_id<", orders);
             Assert.Contains("<a href=\"table_" + Util.FixUpFileName("public.customer") + ".htm\">", orders);
         }
+
+        [Fact]
+        public void ProjectFilePropertyFilter_LimitsTheExtendedPropertiesShown()
+        {
+            string output = Path.Combine(Path.GetTempPath(), "sqlspec_audit_filter");
+            if (Directory.Exists(output))
+                Directory.Delete(output, true);
+            Directory.CreateDirectory(output);
+            string saved = Path.Combine(output, "saved.xml");
+            File.WriteAllText(saved, "<database server='srv' name='sales'><table xtype='U' name='orders'/>"
+                + "<extendedProperty propName='Owner' objName='orders' objType='TABLE'>team ops</extendedProperty>"
+                + "<extendedProperty propName='Secret' objName='orders' objType='TABLE'>not shown</extendedProperty></database>");
+            string project = Path.Combine(output, "project.ssproj");
+            File.WriteAllText(project, "<SqlSpec><PropertyFilter>Owner, Other</PropertyFilter></SqlSpec>");
+
+            // as /d hands the project file on
+            DatabaseSpecGenerator g = new DatabaseSpecGenerator { OutputDirectory = output, ConfigPath = project };
+            g.AddSqliteDatabaseSchemaPath(saved);
+            g.GenerateSpec();
+
+            string page = File.ReadAllText(Path.Combine(output, "SQLite.srv.sales", "table_" + Util.FixUpFileName("orders") + ".htm"));
+            Assert.Contains("team ops", page);
+            Assert.DoesNotContain("not shown", page);
+        }
     }
 }
