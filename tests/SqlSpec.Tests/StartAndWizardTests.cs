@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -266,7 +265,7 @@ namespace Syrenor.SqlSpec.Tests
                 {
                     ek.Show();
                     ek.Controls["licensee"].Text = "someone@mail.example";
-                    ek.Controls["key"].Text = Convert.ToBase64String(Encoding.ASCII.GetBytes("nobody@mail.example2000-01-01"));
+                    ek.Controls["key"].Text = "not-a-license-key";
                     ((Button)ek.Controls["ok"]).PerformClick();
                     Assert.NotEqual(DialogResult.OK, ek.DialogResult);
                     Assert.NotEqual("", ek.Controls["message"].Text);
