@@ -182,23 +182,7 @@ namespace Syrenor.SqlSpec.Tests
         }
 
         [Fact]
-        public void Wizard_OpensWithSevenPages_AndGoDocumentsPostgreSql()
-        {
-            string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_go", "CREATE TABLE customer (id int PRIMARY KEY)");
-            string dir = NewDirectory("sqlspec_gui_go");
-            OnSta(() =>
-            {
-                using (PanelWizard wizard = NewWizard(cs, dir))
-                {
-                    Assert.Equal(7, Field<Panel>(wizard, "panel").Controls.Count);
-                    Go(wizard);
-                    Assert.True(Documented(dir, "customer"), Progress(wizard));
-                }
-            });
-        }
-
-        [Fact]
-        public void ChooseObjects_ListsTheTables_AndOneMovedOutIsLeftOut()
+        public void Wizard_OpensWithSevenPages_ChooseObjectsListsTheTables_AndGoLeavesOutOneMovedOut()
         {
             string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_objects",
                 "CREATE TABLE customer (id int PRIMARY KEY)", "CREATE TABLE orders (id int PRIMARY KEY)");
@@ -207,6 +191,7 @@ namespace Syrenor.SqlSpec.Tests
             {
                 using (PanelWizard wizard = NewWizard(cs, dir))
                 {
+                    Assert.Equal(7, Field<Panel>(wizard, "panel").Controls.Count);
                     string[] listed = null;
                     WhenShown(f => f is MultiSelect, f =>
                     {
