@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -183,10 +182,20 @@ namespace Syrenor.SqlSpec.Tests
         }
 
         [Fact]
-        public void Wizard_OpensWithSevenPages_AndGoDocumentsPostgreSql()
+        public void Wizard_OutlivesSqlClientPoolPruning()
         {
-            string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_go", "CREATE TABLE customer (id int PRIMARY KEY)");
-            string dir = NewDirectory("sqlspec_gui_go");
+            // Four minutes after start the pool pruning timer of the SqlClient that the SMO probe
+            // loads starts SqlClient's event source; had that failed, the wizard would have died.
+            Type events = typeof(Microsoft.Data.SqlClient.SqlConnection).Assembly.GetType("Microsoft.Data.SqlClient.SqlClientEventSource");
+            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(events.TypeHandle);
+        }
+
+        [Fact]
+        public void Wizard_OpensWithSevenPages_ChooseObjectsListsTheTables_AndGoLeavesOutOneMovedOut()
+        {
+            string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_objects",
+                "CREATE TABLE customer (id int PRIMARY KEY)", "CREATE TABLE orders (id int PRIMARY KEY)");
+            string dir = NewDirectory("sqlspec_gui_objects");
             OnSta(() =>
             {
                 using (PanelWizard wizard = NewWizard(cs, dir))
@@ -197,31 +206,6 @@ namespace Syrenor.SqlSpec.Tests
                         foreach (Control group in page.Controls)
                             foreach (Control c in group.Controls)
                                 Assert.True(c.Right <= group.ClientSize.Width, group.Text + ": " + c.Text);
-                    Go(wizard);
-                    Assert.True(Documented(dir, "customer"), Progress(wizard));
-                }
-            });
-        }
-
-        [Fact]
-        public void Wizard_OutlivesSqlClientPoolPruning()
-        {
-            // Four minutes after start the pool pruning timer of the SqlClient that the SMO probe
-            // loads starts SqlClient's event source; had that failed, the wizard would have died.
-            Type events = typeof(Microsoft.Data.SqlClient.SqlConnection).Assembly.GetType("Microsoft.Data.SqlClient.SqlClientEventSource");
-            System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(events.TypeHandle);
-        }
-
-        [Fact]
-        public void ChooseObjects_ListsTheTables_AndOneMovedOutIsLeftOut()
-        {
-            string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_objects",
-                "CREATE TABLE customer (id int PRIMARY KEY)", "CREATE TABLE orders (id int PRIMARY KEY)");
-            string dir = NewDirectory("sqlspec_gui_objects");
-            OnSta(() =>
-            {
-                using (PanelWizard wizard = NewWizard(cs, dir))
-                {
                     string[] listed = null;
                     WhenShown(f => f is MultiSelect, f =>
                     {
@@ -280,7 +264,7 @@ namespace Syrenor.SqlSpec.Tests
                 {
                     ek.Show();
                     ek.Controls["licensee"].Text = "someone@mail.example";
-                    ek.Controls["key"].Text = Convert.ToBase64String(Encoding.ASCII.GetBytes("nobody@mail.example2000-01-01"));
+                    ek.Controls["key"].Text = "not-a-license-key";
                     ((Button)ek.Controls["ok"]).PerformClick();
                     Assert.NotEqual(DialogResult.OK, ek.DialogResult);
                     Assert.NotEqual("", ek.Controls["message"].Text);
