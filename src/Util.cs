@@ -870,8 +870,14 @@ namespace Syrenor.SqlSpec
 
         internal static void LaunchPage(string url)
         {
+            // Mono's shell execute opens neither files nor addresses; the desktop's opener does.
             ProcessStartInfo info = new ProcessStartInfo(url);
             info.UseShellExecute = true;
+            if (Environment.OSVersion.Platform == PlatformID.Unix)
+            {
+                info = new ProcessStartInfo("xdg-open", "\"" + url + "\"");
+                info.UseShellExecute = false;
+            }
             Process.Start(info);
         }
 
@@ -945,6 +951,9 @@ namespace Syrenor.SqlSpec
         internal static void GetHelp()
         {
             Console.WriteLine(help, GetVersion());
+            // The wizard's Help link has no console to show it on.
+            if (Application.OpenForms.Count > 0)
+                MessageBox.Show(string.Format(help, GetVersion()), "SqlSpec");
         }
 
         private const string help = @"SqlSpec {0} - database documentation generator
