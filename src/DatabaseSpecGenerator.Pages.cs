@@ -73,7 +73,8 @@ namespace Syrenor.SqlSpec
             new string[] { "R-SqlServer", "Dimension", "allDimensions.htm", "dimension_", "/database/dimension", "Dimensions", "name", "xtype" },
             new string[] { "R-SqlServer", "Package", "allPackages.htm", "package_", "/database/package", "Packages", "name", "xtype" },
             new string[] { "R-SqlServer", "Sequence", "allSequences.htm", "sequence_", "/database/sequence", "Sequences", "name", "xtype" },
-            new string[] { "R-SqlServer", "Policy", "allPolicies.htm", "policy_", "/database/policy", "Policies", "name", "xtype" },
+            // SQL Server's policies too, which the tree leaves out; default.htm links them
+            new string[] { "R", "Policy", "allPolicies.htm", "policy_", "/database/policy", "Policies", "name", "xtype" },
             new string[] { "R-SqlServer", "MaterializedView", "allMQT.htm", "mqt_", "/database/table[@xtype='MQT']", "Materialized Query Tables", "name", "xtype" },
             new string[] { "R-SqlServer", "Domain", "allDomains.htm", "domain_", "/database/domain", "Domains", "name", "xtype" },
             new string[] { "SqlAnywhere", "Job", "allEvents.htm", "event_", "/database/event", "Events", "name", "xtype" },

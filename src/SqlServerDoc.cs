@@ -143,7 +143,7 @@ join sys.all_objects o on o.object_id = c.object_id
 join sys.types t on t.user_type_id = c.user_type_id
 left join sys.computed_columns cc on cc.object_id = c.object_id and cc.column_id = c.column_id
 left join sys.identity_columns ic on ic.object_id = c.object_id and ic.column_id = c.column_id
-where o.type in ('U','V')
+where o.type in ('U','V','IF','TF','FT')
 and (@omitSystem = 0 or o.is_ms_shipped = 0)
 order by c.object_id, c.column_id";
 
@@ -336,6 +336,46 @@ where d.id <> d.refId";
         private const string dependencySource2005 = "select object_id as id, referenced_major_id as refId from sys.sql_dependencies where class in (0, 1)";
 
         /// <summary>
+        /// The columns each view, procedure, function or trigger uses, from sys.sql_dependencies,
+        /// which records them for references that are not schema-bound as well.
+        /// </summary>
+        private const string columnDependencyQuery = @"
+select distinct
+     d.object_id as parentId
+    ,'[' + s.name + '].[' + o.name + ']' as refTable
+    ,c.name as refColumn
+    ,d.is_selected as isSelected
+    ,d.is_updated as isUpdated
+from sys.sql_dependencies d
+join sys.objects o on o.object_id = d.referenced_major_id
+join sys.schemas s on s.schema_id = o.schema_id
+join sys.columns c on c.object_id = d.referenced_major_id and c.column_id = d.referenced_minor_id
+where d.class in (0, 1) and d.referenced_minor_id > 0
+order by 1, 2, 3";
+
+        /// <summary>
+        /// References to objects of other databases and of linked servers (2008 or later). Their
+        /// ids are not resolved; the xtype of an object of another database on this server is
+        /// looked up by name. A name without schema is taken to be in dbo.
+        /// </summary>
+        private const string crossDependencyQuery = @"
+select distinct
+     d.referenced_server_name as refServer
+    ,d.referenced_database_name as refDatabase
+    ,'[' + coalesce(d.referenced_schema_name, 'dbo') + '].[' + d.referenced_entity_name + ']' as objName
+    ,(select top 1 t.xtype from (values ('U'), ('V'), ('P'), ('FN'), ('IF'), ('TF'), ('SN')) t(xtype)
+      where d.referenced_server_name is null
+      and object_id(quotename(d.referenced_database_name) + '.' + quotename(coalesce(d.referenced_schema_name, 'dbo')) + '.' + quotename(d.referenced_entity_name), t.xtype) is not null) as xtype
+    ,'[' + s.name + '].[' + o.name + ']' as dependentObjectName
+    ,rtrim(o.type) as dependentObjectType
+from sys.sql_expression_dependencies d
+join sys.objects o on o.object_id = d.referencing_id
+join sys.schemas s on s.schema_id = o.schema_id
+where d.referencing_class = 1 and d.referenced_class = 1
+and ((d.referenced_server_name is null and d.referenced_database_name <> db_name() and @crossDatabase = 1)
+  or (d.referenced_server_name is not null and @crossServer = 1))";
+
+        /// <summary>
         /// objName, objType and parentObj follow what SqlServerExtendedPropertyProvider looks up:
         /// no objType for the database, parentObj for columns, parameters, indexes and the
         /// triggers and constraints of a table.
@@ -466,6 +506,43 @@ select
 from sys.database_principals p
 where p.type in ({0})
 order by p.name";
+
+        private const string roleMembersQuery = @"
+select r.name as parentId, m.name, m.type_desc as type
+from sys.database_role_members rm
+join sys.database_principals r on r.principal_id = rm.role_principal_id
+join sys.database_principals m on m.principal_id = rm.member_principal_id
+order by r.name, m.name";
+
+        /// <summary>
+        /// Statistics are named as indexes are, [schema].[table].[statistic].
+        /// </summary>
+        private const string statisticsQuery = @"
+select
+     st.object_id as parentId
+    ,'[' + s.name + '].[' + o.name + '].[' + st.name + ']' as name
+    ,st.name as shortname
+    ,st.auto_created as autoCreated
+    ,st.user_created as userCreated
+    ,st.no_recompute as noRecompute
+    ,convert(nvarchar(50), stats_date(st.object_id, st.stats_id), @dateFormat) as lastUpdated
+from sys.stats st
+join sys.objects o on o.object_id = st.object_id
+join sys.schemas s on s.schema_id = o.schema_id
+where o.type in ('U', 'V')
+order by st.object_id, st.name";
+
+        private const string statisticsColumnsQuery = @"
+select
+     '[' + s.name + '].[' + o.name + '].[' + st.name + ']' as parentId
+    ,c.name
+    ,sc.stats_column_id as ordinal
+from sys.stats_columns sc
+join sys.stats st on st.object_id = sc.object_id and st.stats_id = sc.stats_id
+join sys.columns c on c.object_id = sc.object_id and c.column_id = sc.column_id
+join sys.objects o on o.object_id = sc.object_id
+join sys.schemas s on s.schema_id = o.schema_id
+order by sc.object_id, sc.stats_id, sc.stats_column_id";
 
         /// <summary>
         /// One row; each column becomes a serverProperty element.
@@ -613,6 +690,25 @@ from sys.endpoints e
 order by e.name";
 
         /// <summary>
+        /// Policy-Based Management (msdb, 2008 or later).
+        /// </summary>
+        private const string policiesQuery = @"
+select
+     p.name
+    ,'POLICY' as xtype
+    ,p.description
+    ,p.is_enabled as isEnabled
+    ,case p.execution_mode when 0 then 'On demand' when 1 then 'On change: prevent' when 2 then 'On change: log only' when 4 then 'On schedule' end as executionMode
+    ,c.name as condition
+    ,c.facet
+    ,p.created_by as owner
+    ,convert(nvarchar(50), p.date_created, @dateFormat) as created
+    ,convert(nvarchar(50), p.date_modified, @dateFormat) as modified
+from msdb.dbo.syspolicy_policies p
+join msdb.dbo.syspolicy_conditions c on c.condition_id = p.condition_id
+order by p.name";
+
+        /// <summary>
         /// The objects the wizard offers for exclusion, named as GetXml names them.
         /// </summary>
         private const string allObjectsQuery = @"
@@ -694,6 +790,8 @@ order by 3, 4";
                     cmd.Parameters.AddWithValue("@dateFormat", datetimeFormat);
                     cmd.Parameters.AddWithValue("@omitSystem", omitSystemObjects);
                     cmd.Parameters.AddWithValue("@hours", whatsNewHours);
+                    cmd.Parameters.AddWithValue("@crossDatabase", GetDetail(DocumentDetail.CrossDatabaseDependency));
+                    cmd.Parameters.AddWithValue("@crossServer", GetDetail(DocumentDetail.CrossServerDependency));
 
                     Step("Fetching database properties", 1, true, () => FetchProperties(cmd, xml));
 
@@ -714,10 +812,15 @@ order by 3, 4";
                     Step("Fetching symmetric keys", 18, GetDetail(DocumentDetail.SymmetricKey), () => FetchRows(cmd, xml, null, symmetricKeysQuery, "symmetric_key"));
                     Step("Fetching certificates", 19, GetDetail(DocumentDetail.Certificate), () => FetchRows(cmd, xml, null, certificatesQuery, "certificate"));
                     Step("Fetching users", 19, GetDetail(DocumentDetail.User), () => FetchRows(cmd, xml, null, string.Format(principalsQuery, "'S', 'U', 'G', 'C', 'K'"), "user"));
-                    Step("Fetching roles", 20, GetDetail(DocumentDetail.Role), () => FetchRows(cmd, xml, null, string.Format(principalsQuery, "'R', 'A'"), "role"));
+                    Step("Fetching roles", 20, GetDetail(DocumentDetail.Role), () =>
+                    {
+                        FetchRows(cmd, xml, null, string.Format(principalsQuery, "'R', 'A'"), "role");
+                        FetchRows(cmd, xml, ElementsByAttribute(xml, "/database/role", "name"), roleMembersQuery, "member");
+                    });
 
-                    Step("Fetching columns", 25, GetDetail(DocumentDetail.Table) || GetDetail(DocumentDetail.View), () => FetchRows(cmd, xml, ElementsByAttribute(xml, objectsXPath, "id"), columnsQuery, "column"));
+                    Step("Fetching columns", 25, GetDetail(DocumentDetail.Table) || GetDetail(DocumentDetail.View) || GetDetail(DocumentDetail.Function), () => FetchRows(cmd, xml, ElementsByAttribute(xml, objectsXPath, "id"), columnsQuery, "column"));
                     Step("Fetching parameters", 30, GetDetail(DocumentDetail.Procedure) || GetDetail(DocumentDetail.Function), () => FetchRows(cmd, xml, ElementsByAttribute(xml, objectsXPath, "id"), parametersQuery, "param"));
+                    Step("Writing usage samples", 31, GetDetail(DocumentDetail.Usage), () => AddUsage(xml));
                     Step("Fetching keys and check constraints", 35, GetDetail(DocumentDetail.Constraint), () =>
                     {
                         FetchRows(cmd, xml, ElementsByAttribute(xml, objectsXPath, "id"), keysQuery, "constraint");
@@ -728,6 +831,11 @@ order by 3, 4";
                     {
                         FetchRows(cmd, xml, ElementsByAttribute(xml, objectsXPath, "id"), indexesQuery, "index");
                         FetchRows(cmd, xml, ElementsByAttribute(xml, "/database/table/index", "name"), indexColumnsQuery, "column");
+                    });
+                    Step("Fetching statistics", 42, GetDetail(DocumentDetail.Statistic), () =>
+                    {
+                        FetchRows(cmd, xml, ElementsByAttribute(xml, objectsXPath, "id"), statisticsQuery, "statistic");
+                        FetchRows(cmd, xml, ElementsByAttribute(xml, "/database/table/statistic", "name"), statisticsColumnsQuery, "column");
                     });
                     Step("Fetching triggers", 45, GetDetail(DocumentDetail.Trigger), () => FetchRows(cmd, xml, ElementsByAttribute(xml, objectsXPath, "id"), triggersQuery, "trigger"));
                     Step("Fetching permissions", 48, GetDetail(DocumentDetail.Permission), () => FetchRows(cmd, xml, ElementsByAttribute(xml, objectsXPath, "id"), permissionsQuery, "permission"));
@@ -748,6 +856,8 @@ order by 3, 4";
                     Step("Fetching sample rows", 70, sampleRowsTable > 0 || sampleRowsView > 0, () => FetchSampleRows(cmd, xml, "select top {0} * from {1}"));
                     Step("Fetching recent changes", 72, whatsNewHours > 0, () => FetchRows(cmd, xml, null, whatsNewQuery, "recentChange"));
                     Step("Fetching dependencies", 75, GetDetail(DocumentDetail.Dependency), () => FetchDependencies(cmd, xml));
+                    Step("Fetching column dependencies", 76, GetDetail(DocumentDetail.ColumnDependency), () => FetchRows(cmd, xml, ElementsByAttribute(xml, objectsXPath, "id"), columnDependencyQuery, "columnDependency"));
+                    Step("Fetching cross-database dependencies", 77, majorVersion > 9 && (GetDetail(DocumentDetail.CrossDatabaseDependency) || GetDetail(DocumentDetail.CrossServerDependency)), () => FetchCrossDependencies(cmd, xml));
                     Step("Fetching extended properties", 80, GetDetail(DocumentDetail.ExtendedProperty), () => FetchExtendedProperties(cmd, xml));
                 }
             }
@@ -846,6 +956,7 @@ order by 3, 4";
                 FetchRows(c, xml, ElementsByAttribute(xml, "/database/job", "id"), jobSchedulesQuery, "schedule");
             });
             Step("Fetching endpoints", 6, GetDetail(DocumentDetail.Endpoint), () => FetchRows(c, xml, null, endpointsQuery, "endpoint"));
+            Step("Fetching policies", 6, majorVersion > 9 && GetDetail(DocumentDetail.Policy), () => FetchRows(c, xml, null, policiesQuery, "policy"));
             Step("Fetching WMI properties", 7, GetDetail(DocumentDetail.Wmi), () => new WmiDoc(machineName, detail).GetProperties(xml));
         }
 
@@ -1082,6 +1193,42 @@ order by 3, 4";
                 OnProgress(new ProgressEventArgs("Parsing DDL for dependencies", 75));
                 // No XPaths: the code of views, procedures, functions and triggers is parsed.
                 Util.FetchDependenciesUsingRegularExpressions(xml, null, platform);
+            }
+        }
+
+        /// <summary>
+        /// References to other databases and servers, each side with its server and database.
+        /// </summary>
+        void FetchCrossDependencies(SqlCommand c, XmlDocument xml)
+        {
+            c.CommandText = currentQuery = crossDependencyQuery;
+            using (IDataReader r = c.ExecuteReader())
+            {
+                while (r.Read())
+                {
+                    Util.AddDependency(xml, platform, r.IsDBNull(0) ? ServerName : r.GetString(0), r.IsDBNull(1) ? string.Empty : r.GetString(1), r.GetString(2), r.IsDBNull(3) ? string.Empty : r.GetString(3),
+                        platform, ServerName, DatabaseName, r.GetString(4), r.GetString(5));
+                }
+            }
+        }
+
+        /// <summary>
+        /// A call of each procedure and function with its parameters, as its usage attribute.
+        /// </summary>
+        static void AddUsage(XmlDocument xml)
+        {
+            foreach (XmlElement p in xml.SelectNodes("/database/procedure"))
+            {
+                string xtype = p.GetAttribute("xtype");
+                bool procedure = xtype == "P" || xtype == "X" || xtype == "PC";
+                List<string> args = new List<string>();
+                foreach (XmlElement a in p.SelectNodes("param"))
+                {
+                    string n = a.GetAttribute("name");
+                    args.Add(procedure ? n + " = " + n + (a.GetAttribute("inOut") == "INOUT" ? " output" : string.Empty) : n);
+                }
+                string format = procedure ? "exec {0} {1}" : xtype == "IF" || xtype == "TF" || xtype == "FT" ? "select * from {0}({1})" : "select {0}({1})";
+                p.SetAttribute("usage", string.Format(format, p.GetAttribute("name"), string.Join(", ", args)).Trim());
             }
         }
 

@@ -10,7 +10,7 @@ namespace Syrenor.SqlSpec.Tests
         /// <summary>
         /// A SQL Server database XML in SqlServerDoc's shape, handed on as the /b switch does
         /// (AddDatabaseSchemaPath), renders to the pages its tree links: schema-scoped objects,
-        /// indexes, triggers and the server pages with jobs and endpoints.
+        /// indexes, triggers and the server pages with jobs and endpoints; and the policy pages.
         /// </summary>
         [Fact]
         public void GenerateSpec_SavedSqlServerXml_RendersEveryPageTheTreeLinks()
@@ -39,6 +39,8 @@ namespace Syrenor.SqlSpec.Tests
                 "endpoint_" + Util.FixUpFileName("TSQL Default TCP") + ".htm", "view_" + Util.FixUpFileName("[sales].[CustomerNames]") + ".htm",
                 "index_" + Util.FixUpFileName("[dbo].[Order].[PK_Order]") + ".htm", "trigger_" + Util.FixUpFileName("[dbo].[trOrderPlaced]") + ".htm" })
                 Assert.Contains(folder + page, tree);
+            // SQL Server's policies have pages that default.htm links, not the tree
+            Assert.True(File.Exists(Path.Combine(output, folder, "policy_" + Util.FixUpFileName("Auto close off") + ".htm")));
         }
     }
 }
