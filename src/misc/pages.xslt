@@ -156,6 +156,7 @@
       </table>
     </xsl:if>
     <xsl:for-each select="*[_c]">
+      <xsl:sort select="number(name() != 'column')"/>
       <h2><xsl:call-template name="label"><xsl:with-param name="n" select="name()"/></xsl:call-template></h2>
       <xsl:call-template name="grid"><xsl:with-param name="rows" select="../*[name() = name(current())]"/></xsl:call-template>
     </xsl:for-each>
