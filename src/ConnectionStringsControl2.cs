@@ -169,21 +169,29 @@ namespace Syrenor.SqlSpec
 			}
 		}
 
-		private void browseVistaDB_Click(object sender, EventArgs e)
+		/// <summary>
+		/// Lets the user pick files and appends one entry per file, formatted with format.
+		/// </summary>
+		internal static void BrowseFiles(IWin32Window owner, PanelWizard wizard, string filter, TextBox box, char delimiter, string format)
 		{
 			try {
 				using (OpenFileDialog ofd = new OpenFileDialog()) {
-					ofd.Filter = "VistaDB files (*.vdb3;*.vdb4)|*.vdb3;*.vdb4|All files (*.*)|*.*";
+					ofd.Filter = filter;
 					ofd.CheckFileExists = true;
 					ofd.Multiselect = true;
-					if (ofd.ShowDialog(this) == DialogResult.OK) {
+					if (ofd.ShowDialog(owner) == DialogResult.OK) {
 						foreach (string file in ofd.FileNames)
-							Append(vistaDBConnectionStrings, VistaDBDelimiter, String.Format("Data Source={0}; Open Mode=SharedReadOnly", file));
+							Append(box, delimiter, String.Format(format, file));
 					}
 				}
 			} catch (Exception ex) {
 				wizard.ShowProgress(Util.GetExceptionMessage(ex), /* bold */ true);
 			}
+		}
+
+		private void browseVistaDB_Click(object sender, EventArgs e)
+		{
+			BrowseFiles(this, wizard, "VistaDB files (*.vdb3;*.vdb4)|*.vdb3;*.vdb4|All files (*.*)|*.*", vistaDBConnectionStrings, VistaDBDelimiter, "Data Source={0}; Open Mode=SharedReadOnly");
 		}
 
 		#region Windows Form Designer generated code

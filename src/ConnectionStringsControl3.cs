@@ -122,34 +122,14 @@ namespace Syrenor.SqlSpec
 			Util.CreateToolTip(components, browseSsisFiles, "Here you can browse for .dtsx files on your filesystem.");
 		}
 
-		/// <summary>
-		/// Lets the user pick files and appends one entry per file, formatted with format.
-		/// </summary>
-		private void BrowseFiles(string filter, TextBox box, char delimiter, string format)
-		{
-			try {
-				using (OpenFileDialog ofd = new OpenFileDialog()) {
-					ofd.Filter = filter;
-					ofd.CheckFileExists = true;
-					ofd.Multiselect = true;
-					if (ofd.ShowDialog(this) == DialogResult.OK) {
-						foreach (string file in ofd.FileNames)
-							ConnectionStringsControl2.Append(box, delimiter, String.Format(format, file));
-					}
-				}
-			} catch (Exception ex) {
-				wizard.ShowProgress(Util.GetExceptionMessage(ex), /* bold */ true);
-			}
-		}
-
 		private void browseSqlite_Click(object sender, EventArgs e)
 		{
-			BrowseFiles("SQLite files (*.db;*.sqlite;*.db3)|*.db;*.sqlite;*.db3|All files (*.*)|*.*", sqliteConnectionStrings, SQLiteDelimiter, "Data Source={0};Version=3;");
+			ConnectionStringsControl2.BrowseFiles(this, wizard, "SQLite files (*.db;*.sqlite;*.db3)|*.db;*.sqlite;*.db3|All files (*.*)|*.*", sqliteConnectionStrings, SQLiteDelimiter, "Data Source={0};Version=3;");
 		}
 
 		private void browseSsisFiles_Click(object sender, EventArgs e)
 		{
-			BrowseFiles("SSIS packages (*.dtsx)|*.dtsx|All files (*.*)|*.*", ssisFiles, SsisFileDelimiter, "{0}");
+			ConnectionStringsControl2.BrowseFiles(this, wizard, "SSIS packages (*.dtsx)|*.dtsx|All files (*.*)|*.*", ssisFiles, SsisFileDelimiter, "{0}");
 		}
 
 		#region Windows Form Designer generated code
