@@ -35,9 +35,9 @@ namespace Syrenor.SqlSpec.Tests
             using (IDbConnection c = MySqlDoc2.GetMySqlConnection("server=localhost;uid=sqlspec;pwd=sqlspec;"))
             {
                 c.Open();
-                Execute(c, "DROP DATABASE IF EXISTS sqlspec_editor_my");
-                Execute(c, "CREATE DATABASE sqlspec_editor_my");
-                Execute(c, "CREATE TABLE sqlspec_editor_my.customer (id int, name varchar(40))");
+                TestDatabases.Execute(c, "DROP DATABASE IF EXISTS sqlspec_editor_my");
+                TestDatabases.Execute(c, "CREATE DATABASE sqlspec_editor_my");
+                TestDatabases.Execute(c, "CREATE TABLE sqlspec_editor_my.customer (id int, name varchar(40))");
             }
             string cs = "server=localhost;database=sqlspec_editor_my;uid=sqlspec;pwd=sqlspec;";
 
@@ -45,7 +45,7 @@ namespace Syrenor.SqlSpec.Tests
             Assert.False(p.CheckExtendedPropertyTableExists());
             // What FetchObjects runs when the user agrees to create the table.
             using (IDbConnection c = p.GetOpenConnection())
-                Execute(c, p.GetTableDDL());
+                TestDatabases.Execute(c, p.GetTableDDL());
             Assert.True(p.CheckExtendedPropertyTableExists());
 
             p.FetchObjects();
@@ -58,15 +58,6 @@ namespace Syrenor.SqlSpec.Tests
             // The editor shows it again on the next fetch.
             p.FetchObjects();
             Assert.Equal("Full name", p.ExtendedProperties["TABLE"].Find(ep => ep.LevelOneName == "customer").Children["COLUMN"].Find(ep => ep.LevelTwoName == "name").PropValue);
-        }
-
-        private static void Execute(IDbConnection c, string sql)
-        {
-            using (IDbCommand cmd = c.CreateCommand())
-            {
-                cmd.CommandText = sql;
-                cmd.ExecuteNonQuery();
-            }
         }
     }
 }

@@ -54,9 +54,9 @@ namespace Syrenor.SqlSpec.Tests
             using (IDbConnection c = MySqlDoc2.GetMySqlConnection("server=localhost;uid=sqlspec;pwd=sqlspec;"))
             {
                 c.Open();
-                Execute(c, "DROP DATABASE IF EXISTS sqlspec_mysql_doc", "CREATE DATABASE sqlspec_mysql_doc", "USE sqlspec_mysql_doc");
-                Execute(c, schema);
-                Execute(c, "CREATE TRIGGER tr_orders BEFORE INSERT ON orders FOR EACH ROW SET NEW.total = NEW.total");
+                TestDatabases.Execute(c, "DROP DATABASE IF EXISTS sqlspec_mysql_doc", "CREATE DATABASE sqlspec_mysql_doc", "USE sqlspec_mysql_doc");
+                TestDatabases.Execute(c, schema);
+                TestDatabases.Execute(c, "CREATE TRIGGER tr_orders BEFORE INSERT ON orders FOR EACH ROW SET NEW.total = NEW.total");
             }
 
             XmlDocument xml = Generate(g => g.AddMySqlConnectionString("server=localhost;database=sqlspec_mysql_doc;uid=sqlspec;pwd=sqlspec;"));
@@ -73,26 +73,14 @@ namespace Syrenor.SqlSpec.Tests
             using (IDbConnection c = SqliteDoc.GetConnection(cs))
             {
                 c.Open();
-                Execute(c, schema);
-                Execute(c, "CREATE TRIGGER tr_orders AFTER INSERT ON orders BEGIN SELECT 1; END");
+                TestDatabases.Execute(c, schema);
+                TestDatabases.Execute(c, "CREATE TRIGGER tr_orders AFTER INSERT ON orders BEGIN SELECT 1; END");
             }
 
             XmlDocument xml = Generate(g => g.AddSqliteConnectionString(cs));
 
             AssertDocumented(xml, "");
             Assert.NotNull(xml.SelectSingleNode("//*[@name='tr_orders']"));
-        }
-
-        private static void Execute(IDbConnection c, params string[] statements)
-        {
-            foreach (string sql in statements)
-            {
-                using (IDbCommand cmd = c.CreateCommand())
-                {
-                    cmd.CommandText = sql;
-                    cmd.ExecuteNonQuery();
-                }
-            }
         }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using System.Data.Odbc;
 
 namespace Syrenor.SqlSpec.Tests
@@ -36,16 +37,22 @@ namespace Syrenor.SqlSpec.Tests
             using (OdbcConnection c = new OdbcConnection(PgConnectionString(name)))
             {
                 c.Open();
-                foreach (string s in statements)
-                    Execute(c, s);
+                Execute(c, statements);
             }
             return PgConnectionString(name);
         }
 
-        private static void Execute(OdbcConnection c, string sql)
+        /// <summary>Runs the statements one by one on an open connection.</summary>
+        internal static void Execute(IDbConnection c, params string[] statements)
         {
-            using (OdbcCommand cmd = new OdbcCommand(sql, c))
-                cmd.ExecuteNonQuery();
+            foreach (string sql in statements)
+            {
+                using (IDbCommand cmd = c.CreateCommand())
+                {
+                    cmd.CommandText = sql;
+                    cmd.ExecuteNonQuery();
+                }
+            }
         }
 
         private static string Env(string name, string fallback)
