@@ -10,7 +10,7 @@ namespace Syrenor.SqlSpec.Tests
     /// </summary>
     public class OptionsRun
     {
-        internal readonly string OutputDirectory = Path.Combine(Path.GetTempPath(), "sqlspec_options_output");
+        internal readonly string OutputDirectory = TestDatabases.NewDirectory("sqlspec_options_output");
         internal readonly string LogDirectory = Path.Combine(Path.GetTempPath(), "sqlspec_options_log");
         internal readonly string Folder;
 
@@ -26,12 +26,8 @@ namespace Syrenor.SqlSpec.Tests
             while (!Directory.Exists(Path.Combine(stubs, "stubs")))
                 stubs = Path.GetDirectoryName(stubs);
             stubs = Path.Combine(stubs, "stubs");
-            foreach (string dir in new string[] { OutputDirectory, LogDirectory })
-            {
-                if (Directory.Exists(dir))
-                    Directory.Delete(dir, true);
-            }
-            Directory.CreateDirectory(OutputDirectory);
+            if (Directory.Exists(LogDirectory))
+                Directory.Delete(LogDirectory, true);
 
             DatabaseSpecGenerator g = new DatabaseSpecGenerator
             {

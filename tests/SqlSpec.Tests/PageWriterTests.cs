@@ -11,10 +11,7 @@ namespace Syrenor.SqlSpec.Tests
             string cs = TestDatabases.CreatePgDatabase("sqlspec_html_pages",
                 "CREATE TABLE customer (id int PRIMARY KEY, name varchar(40))",
                 "CREATE TABLE orders (id int PRIMARY KEY, customer_id int REFERENCES customer(id))");
-            string output = Path.Combine(Path.GetTempPath(), "sqlspec_html_output");
-            if (Directory.Exists(output))
-                Directory.Delete(output, true);
-            Directory.CreateDirectory(output);
+            string output = TestDatabases.NewDirectory("sqlspec_html_output");
 
             // the command line's defaults, with /o
             DatabaseSpecGenerator g = new DatabaseSpecGenerator { OutputDirectory = output, PgDumpPath = "pg_dump" };
@@ -33,10 +30,7 @@ namespace Syrenor.SqlSpec.Tests
         [Fact]
         public void ProjectFilePropertyFilter_LimitsTheExtendedPropertiesShown()
         {
-            string output = Path.Combine(Path.GetTempPath(), "sqlspec_audit_filter");
-            if (Directory.Exists(output))
-                Directory.Delete(output, true);
-            Directory.CreateDirectory(output);
+            string output = TestDatabases.NewDirectory("sqlspec_audit_filter");
             string saved = Path.Combine(output, "saved.xml");
             File.WriteAllText(saved, "<database server='srv' name='sales'><table xtype='U' name='orders'/>"
                 + "<extendedProperty propName='Owner' objName='orders' objType='TABLE'>team ops</extendedProperty>"

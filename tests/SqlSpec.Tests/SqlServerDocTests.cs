@@ -18,10 +18,7 @@ namespace Syrenor.SqlSpec.Tests
             string data = AppDomain.CurrentDomain.BaseDirectory;
             while (!Directory.Exists(Path.Combine(data, "tests")))
                 data = Path.GetDirectoryName(data);
-            string output = Path.Combine(Path.GetTempPath(), "sqlspec_sqlserver_output");
-            if (Directory.Exists(output))
-                Directory.Delete(output, true);
-            Directory.CreateDirectory(output);
+            string output = TestDatabases.NewDirectory("sqlspec_sqlserver_output");
 
             DatabaseSpecGenerator g = new DatabaseSpecGenerator();
             g.OutputDirectory = output;

@@ -35,9 +35,7 @@ namespace Syrenor.SqlSpec.Tests
         [Fact]
         public void IsfFile_DocumentsPackageConnectionAndTask()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "sqlspec_stubs_ssis");
-            if (Directory.Exists(dir)) Directory.Delete(dir, true);
-            Directory.CreateDirectory(dir);
+            string dir = TestDatabases.NewDirectory("sqlspec_stubs_ssis");
             string file = Path.Combine(dir, "LoadOrders.dtsx");
             File.WriteAllText(file, Package);
 

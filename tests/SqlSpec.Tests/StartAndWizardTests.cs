@@ -36,15 +36,6 @@ namespace Syrenor.SqlSpec.Tests
             }
         }
 
-        private static string NewDirectory(string name)
-        {
-            string dir = Path.Combine(Path.GetTempPath(), name);
-            if (Directory.Exists(dir))
-                Directory.Delete(dir, true);
-            Directory.CreateDirectory(dir);
-            return dir;
-        }
-
         private static bool Documented(string outputDirectory, string table)
         {
             return Directory.GetFiles(outputDirectory, "table_public." + table + ".htm", SearchOption.AllDirectories).Length > 0;
@@ -175,7 +166,7 @@ namespace Syrenor.SqlSpec.Tests
         public void CommandLine_DocumentsPostgreSqlDatabase()
         {
             string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_cli", "CREATE TABLE customer (id int PRIMARY KEY)");
-            string dir = NewDirectory("sqlspec_gui_cli");
+            string dir = TestDatabases.NewDirectory("sqlspec_gui_cli");
             string output;
             Assert.Equal(0, Run(out output, "/PG", cs, "/o", dir, "/PGDUMP", "pg_dump"));
             Assert.True(Documented(dir, "customer"), output);
@@ -195,7 +186,7 @@ namespace Syrenor.SqlSpec.Tests
         {
             string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_objects",
                 "CREATE TABLE customer (id int PRIMARY KEY)", "CREATE TABLE orders (id int PRIMARY KEY)");
-            string dir = NewDirectory("sqlspec_gui_objects");
+            string dir = TestDatabases.NewDirectory("sqlspec_gui_objects");
             OnSta(() =>
             {
                 using (PanelWizard wizard = NewWizard(cs, dir))
@@ -230,7 +221,7 @@ namespace Syrenor.SqlSpec.Tests
         public void BatchFile_RunsAgainFromTheCommandLine()
         {
             string cs = TestDatabases.CreatePgDatabase("sqlspec_gui_batch", "CREATE TABLE invoice (id int PRIMARY KEY)");
-            string dir = NewDirectory("sqlspec_gui_batch");
+            string dir = TestDatabases.NewDirectory("sqlspec_gui_batch");
             string ssproj = Path.Combine(dir, "invoice.ssproj");
             OnSta(() =>
             {

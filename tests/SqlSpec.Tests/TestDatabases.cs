@@ -1,12 +1,13 @@
 using System;
 using System.Data;
 using System.Data.Odbc;
+using System.IO;
 
 namespace Syrenor.SqlSpec.Tests
 {
     /// <summary>
-    /// The local servers that the tests use, as .ci/run and the README's test command start them.
-    /// SQLSPEC_PG_* and SQLSPEC_MY_* point elsewhere when set.
+    /// The local servers that the tests use, as .ci/run and the README's test command start them,
+    /// and their output folders. SQLSPEC_PG_* and SQLSPEC_MY_* point elsewhere when set.
     /// </summary>
     internal static class TestDatabases
     {
@@ -53,6 +54,18 @@ namespace Syrenor.SqlSpec.Tests
                     cmd.ExecuteNonQuery();
                 }
             }
+        }
+
+        /// <summary>
+        /// An empty folder of that name in the temp folder, made afresh.
+        /// </summary>
+        internal static string NewDirectory(string name)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), name);
+            if (Directory.Exists(dir))
+                Directory.Delete(dir, true);
+            Directory.CreateDirectory(dir);
+            return dir;
         }
 
         private static string Env(string name, string fallback)

@@ -12,7 +12,7 @@ namespace Syrenor.SqlSpec.Tests
     public class TreeRun
     {
         internal readonly DatabaseSpecGenerator Generator = new DatabaseSpecGenerator();
-        internal readonly string OutputDirectory = Path.Combine(Path.GetTempPath(), "sqlspec_tree_output");
+        internal readonly string OutputDirectory = TestDatabases.NewDirectory("sqlspec_tree_output");
 
         public TreeRun()
         {
@@ -25,9 +25,6 @@ namespace Syrenor.SqlSpec.Tests
                 stubs = Path.GetDirectoryName(stubs);
             stubs = Path.Combine(stubs, "stubs");
 
-            if (Directory.Exists(OutputDirectory))
-                Directory.Delete(OutputDirectory, true);
-            Directory.CreateDirectory(OutputDirectory);
             string project = Path.Combine(OutputDirectory, "project.xml");
             File.WriteAllText(project, string.Format(
                 "<SqlSpec><models><model name=\"Orders\"><server name=\"{0}\" type=\"PostgreSQL\"><database name=\"sqlspec_tree\">" +
