@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using Xunit;
 
@@ -22,10 +21,7 @@ namespace Syrenor.SqlSpec.Tests
                 "CREATE TABLE orders (id int PRIMARY KEY, customer_id int REFERENCES customer(id))",
                 "INSERT INTO orders SELECT i, 1 + i % 3000 FROM generate_series(1, 1000) i",
                 "ANALYZE");
-            string stubs = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
-                stubs = Path.GetDirectoryName(stubs);
-            stubs = Path.Combine(stubs, "stubs");
+            string stubs = TestDatabases.RepositoryFolder("stubs");
             if (Directory.Exists(LogDirectory))
                 Directory.Delete(LogDirectory, true);
 

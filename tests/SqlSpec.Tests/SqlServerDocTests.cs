@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -15,16 +14,13 @@ namespace Syrenor.SqlSpec.Tests
         [Fact]
         public void GenerateSpec_SavedSqlServerXml_RendersEveryPageTheTreeLinks()
         {
-            string data = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(data, "tests")))
-                data = Path.GetDirectoryName(data);
             string output = TestDatabases.NewDirectory("sqlspec_sqlserver_output");
 
             DatabaseSpecGenerator g = new DatabaseSpecGenerator();
             g.OutputDirectory = output;
             g.ChmName = "sqlspec_sqlserver";
             g.DocumentDetail |= Syrenor.Visible.DocumentDetail.Job | Syrenor.Visible.DocumentDetail.Endpoint | Syrenor.Visible.DocumentDetail.Message;
-            g.AddDatabaseSchemaPath(Path.Combine(data, "tests", "SqlSpec.Tests", "data", "sqlserver_shop.xml"));
+            g.AddDatabaseSchemaPath(Path.Combine(TestDatabases.RepositoryFolder("tests"), "SqlSpec.Tests", "data", "sqlserver_shop.xml"));
             g.GenerateSpec();
 
             string tree = File.ReadAllText(Path.Combine(output, "script", "tree_sqlspec_sqlserver.js"));

@@ -7,7 +7,7 @@ namespace Syrenor.SqlSpec.Tests
 {
     /// <summary>
     /// The local servers that the tests use, as .ci/run and the README's test command start them,
-    /// and their output folders. SQLSPEC_PG_* and SQLSPEC_MY_* point elsewhere when set.
+    /// and their folders. SQLSPEC_PG_* and SQLSPEC_MY_* point elsewhere when set.
     /// </summary>
     internal static class TestDatabases
     {
@@ -66,6 +66,17 @@ namespace Syrenor.SqlSpec.Tests
                 Directory.Delete(dir, true);
             Directory.CreateDirectory(dir);
             return dir;
+        }
+
+        /// <summary>
+        /// A folder of the repository (stubs, tests), found above the test binaries.
+        /// </summary>
+        internal static string RepositoryFolder(string name)
+        {
+            string dir = AppDomain.CurrentDomain.BaseDirectory;
+            while (!Directory.Exists(Path.Combine(dir, name)))
+                dir = Path.GetDirectoryName(dir);
+            return Path.Combine(dir, name);
         }
 
         private static string Env(string name, string fallback)

@@ -1,4 +1,3 @@
-using System;
 using System.IO;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -20,10 +19,7 @@ namespace Syrenor.SqlSpec.Tests
                 "CREATE TABLE customer (id int PRIMARY KEY, name varchar(40))",
                 "CREATE TABLE orders (id int PRIMARY KEY, customer_id int REFERENCES customer(id))",
                 "CREATE VIEW customer_names AS SELECT name FROM customer");
-            string stubs = AppDomain.CurrentDomain.BaseDirectory;
-            while (!Directory.Exists(Path.Combine(stubs, "stubs")))
-                stubs = Path.GetDirectoryName(stubs);
-            stubs = Path.Combine(stubs, "stubs");
+            string stubs = TestDatabases.RepositoryFolder("stubs");
 
             string project = Path.Combine(OutputDirectory, "project.xml");
             File.WriteAllText(project, string.Format(
