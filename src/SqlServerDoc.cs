@@ -914,10 +914,7 @@ order by 3, 4";
                 {
                     if (r.Read())
                     {
-                        for (int i = 0; i < r.FieldCount; i++)
-                        {
-                            Util.GetCell(root, r.GetName(i), r, r.GetName(i));
-                        }
+                        Util.AddAttributes(r, root, r.FieldCount);
                     }
                 }
                 FetchRows(c, xml, null, filesQuery, "file");
