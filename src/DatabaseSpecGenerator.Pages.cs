@@ -126,8 +126,9 @@ namespace Syrenor.SqlSpec
             xml.XmlResolver = null;
             xml.Load(databaseXmlPath);
             XmlElement root = xml.DocumentElement;
-            string databaseName = root.HasAttribute("name") ? root.GetAttribute("name") : root.GetAttribute("Name");
-            string serverName = root.HasAttribute("server") ? root.GetAttribute("server") : root.GetAttribute("Server");
+            // Save gave every root its server and name, Analysis Services' too
+            string databaseName = root.GetAttribute("name");
+            string serverName = root.GetAttribute("server");
             OnProgress(new ProgressEventArgs(string.Format(strings.msg_TransformingXml2, serverName, databaseName), false));
 
             XmlElement plan = CreatePlan(xml);
