@@ -490,11 +490,12 @@ namespace Syrenor.SqlSpec
             }
 
             int f = IconFontSize, h = 2 * f + 6, gap = 2 * f;
+            Predicate<string[]> shown = d => !Util.IsObjectExcluded(d[0], d[1], databaseName, serverName, platform, configInfo, xml);
             foreach (XmlElement e in xml.SelectNodes("//*[@_page and @name]"))
             {
                 string name = e.GetAttribute("name");
-                List<string[]> above = dependsOn.ContainsKey(name) ? dependsOn[name].FindAll(d => !Util.IsObjectExcluded(d[0], d[1], databaseName, serverName, platform, configInfo, xml)) : new List<string[]>();
-                List<string[]> below = dependents.ContainsKey(name) ? dependents[name].FindAll(d => !Util.IsObjectExcluded(d[0], d[1], databaseName, serverName, platform, configInfo, xml)) : new List<string[]>();
+                List<string[]> above = dependsOn.ContainsKey(name) ? dependsOn[name].FindAll(shown) : new List<string[]>();
+                List<string[]> below = dependents.ContainsKey(name) ? dependents[name].FindAll(shown) : new List<string[]>();
                 if (above.Count + below.Count == 0)
                     continue;
 
