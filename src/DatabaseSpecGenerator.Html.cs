@@ -65,6 +65,7 @@ namespace Syrenor.SqlSpec
                 XmlDocument xml = new XmlDocument();
                 xml.Load(xmlPath);
                 XmlNode server = xml.SelectSingleNode("/database/@server | /database/@Server");
+                string serverName = server != null ? server.Value : string.Empty;
 
                 if (!databases.ContainsKey(platform))
                 {
@@ -73,12 +74,12 @@ namespace Syrenor.SqlSpec
                 }
                 databases[platform][0].Add(dir);
                 databases[platform][1].Add(Path.GetFileNameWithoutExtension(xmlPath));
-                databases[platform][2].Add(server != null ? server.Value : string.Empty);
+                databases[platform][2].Add(serverName);
                 databases[platform][3].Add(xmlPath);
 
                 if (GraphAllObjects)
                 {
-                    AddAllObjectsModel(projectXml, xml, platform, Path.GetFileName(dir), Path.GetFileNameWithoutExtension(xmlPath), server != null ? server.Value : string.Empty);
+                    AddAllObjectsModel(projectXml, xml, platform, Path.GetFileName(dir), Path.GetFileNameWithoutExtension(xmlPath), serverName);
                 }
             }
 
