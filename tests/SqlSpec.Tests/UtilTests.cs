@@ -62,6 +62,7 @@ namespace Syrenor.SqlSpec.Tests
                 + "<table name='public.v' xtype='V'><code>create view v as select * from \"public\".\"orders\" o</code></table>"
                 + "<procedure name='public.p' xtype='FN'><code>begin return (select count(*) from orders); end</code></procedure></database>");
 
+            Util.configXML = null; // as a documenter with no project file leaves it, whatever ran before
             Util.FetchDependenciesUsingRegularExpressions(xml, null, Platform.PostgreSQL);
 
             Assert.NotNull(xml.SelectSingleNode("/database/dependency[@objName='public.orders' and @xtype='U' and @dependentObjectName='public.v' and @dependentObjectType='V']"));
