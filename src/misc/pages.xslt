@@ -5,7 +5,7 @@
   All pages go into one output, each after a comment naming its file.
 -->
 <xsl:stylesheet version="1.0" xmlns:xsl="http://www.w3.org/1999/XSL/Transform"
-    xmlns:h="urn:Syrenor.Visible.XsltHelper" exclude-result-prefixes="h">
+    xmlns:h="urn:Syrenor.Visible.XsltHelper" xmlns:DTS="www.microsoft.com/SqlServer/Dts" exclude-result-prefixes="h DTS">
   <xsl:output method="html" indent="no"/>
 
   <xsl:param name="platform"/>
@@ -155,7 +155,8 @@
         </xsl:for-each>
       </table>
     </xsl:if>
-    <xsl:for-each select="*[_c]">
+    <xsl:apply-templates select="DTS:Executable" mode="dts"/>
+    <xsl:for-each select="*[_c][not(self::DTS:Executable)]">
       <xsl:sort select="number(name() != 'column')"/>
       <h2><xsl:call-template name="label"><xsl:with-param name="n" select="name()"/></xsl:call-template></h2>
       <xsl:call-template name="grid"><xsl:with-param name="rows" select="../*[name() = name(current())]"/></xsl:call-template>
@@ -224,7 +225,7 @@
     <xsl:param name="sort" select="0"/>
     <xsl:param name="nested" select="1"/>
     <xsl:variable name="c" select="$cols[not(contains($hide, concat(' ', @n, ' ')))]"/>
-    <xsl:variable name="kids" select="$rows[$nested = 1]/*[not(starts-with(name(), '_')) and name() != 'code' and name() != 'rows']"/>
+    <xsl:variable name="kids" select="$rows[$nested = 1]/*[not(starts-with(name(), '_')) and name() != 'code' and name() != 'rows'][@name or @colName]"/>
     <table class="grid">
       <tr>
         <xsl:for-each select="$c"><th><xsl:call-template name="label"><xsl:with-param name="n" select="@n"/></xsl:call-template></th></xsl:for-each>
@@ -252,7 +253,7 @@
           </xsl:for-each>
           <xsl:if test="$kids">
             <td>
-              <xsl:for-each select="*[not(starts-with(name(), '_')) and name() != 'code' and name() != 'rows']">
+              <xsl:for-each select="*[not(starts-with(name(), '_')) and name() != 'code' and name() != 'rows'][@name or @colName]">
                 <xsl:if test="position() > 1">, </xsl:if>
                 <xsl:value-of select="@name"/>
                 <xsl:if test="not(@name)"><xsl:value-of select="@colName"/></xsl:if>
@@ -262,6 +263,67 @@
         </tr>
       </xsl:for-each>
     </table>
+  </xsl:template>
+
+  <!-- what an Integration Services package or container holds; the later file format keeps the
+       values in DTS: attributes and lists (DTS:Variables), the earlier in DTS:Property children -->
+  <xsl:template match="DTS:Executable" mode="dts">
+    <xsl:param name="h" select="'h2'"/>
+    <xsl:variable name="cm" select="DTS:ConnectionManager | DTS:ConnectionManagers/DTS:ConnectionManager"/>
+    <xsl:variable name="var" select="DTS:Variable | DTS:Variables/DTS:Variable"/>
+    <xsl:variable name="ex" select="DTS:Executable | DTS:Executables/DTS:Executable"/>
+    <xsl:if test="$cm">
+      <xsl:element name="{$h}">Connection managers</xsl:element>
+      <table class="grid">
+        <tr><th><xsl:value-of select="key('s', 'Name')"/></th><th>CreationName</th><th>ConnectionString</th></tr>
+        <xsl:for-each select="$cm">
+          <tr>
+            <td><xsl:call-template name="dts"><xsl:with-param name="n" select="'ObjectName'"/></xsl:call-template></td>
+            <td><xsl:call-template name="dts"><xsl:with-param name="n" select="'CreationName'"/></xsl:call-template></td>
+            <td><xsl:call-template name="dts"><xsl:with-param name="n" select="'ConnectionString'"/><xsl:with-param name="e" select="DTS:ObjectData/DTS:ConnectionManager"/></xsl:call-template></td>
+          </tr>
+        </xsl:for-each>
+      </table>
+    </xsl:if>
+    <xsl:if test="$var">
+      <xsl:element name="{$h}">Variables</xsl:element>
+      <table class="grid">
+        <tr><th><xsl:value-of select="key('s', 'Name')"/></th><th><xsl:value-of select="key('s', 'Value_LC')"/></th></tr>
+        <xsl:for-each select="$var">
+          <xsl:variable name="ns"><xsl:call-template name="dts"><xsl:with-param name="n" select="'Namespace'"/></xsl:call-template></xsl:variable>
+          <tr>
+            <td><xsl:if test="$ns != ''"><xsl:value-of select="concat($ns, '::')"/></xsl:if><xsl:call-template name="dts"><xsl:with-param name="n" select="'ObjectName'"/></xsl:call-template></td>
+            <td><xsl:value-of select="DTS:VariableValue"/></td>
+          </tr>
+        </xsl:for-each>
+      </table>
+    </xsl:if>
+    <xsl:if test="$ex">
+      <xsl:element name="{$h}">Executables</xsl:element>
+      <table class="grid">
+        <tr><th><xsl:value-of select="key('s', 'Name')"/></th><th><xsl:value-of select="key('s', 'Type')"/></th><th><xsl:value-of select="key('s', 'Description')"/></th><th><xsl:value-of select="key('s', 'Properties')"/></th></tr>
+        <xsl:for-each select="$ex">
+          <tr>
+            <td><xsl:call-template name="dts"><xsl:with-param name="n" select="'ObjectName'"/></xsl:call-template></td>
+            <td><xsl:value-of select="@DTS:ExecutableType"/></td>
+            <td><xsl:call-template name="dts"><xsl:with-param name="n" select="'Description'"/></xsl:call-template></td>
+            <td>
+              <xsl:for-each select="DTS:ObjectData/*/@*">
+                <div><xsl:value-of select="concat(local-name(), ': ', .)"/></div>
+              </xsl:for-each>
+              <xsl:apply-templates select="." mode="dts"><xsl:with-param name="h" select="'h3'"/></xsl:apply-templates>
+            </td>
+          </tr>
+        </xsl:for-each>
+      </table>
+    </xsl:if>
+  </xsl:template>
+
+  <!-- a DTS property of e, as an attribute or a DTS:Property child -->
+  <xsl:template name="dts">
+    <xsl:param name="n"/>
+    <xsl:param name="e" select="."/>
+    <xsl:value-of select="$e/@*[local-name() = $n and namespace-uri() = 'www.microsoft.com/SqlServer/Dts'] | $e/DTS:Property[@DTS:Name = $n]"/>
   </xsl:template>
 
   <!-- a name, linked to its page -->

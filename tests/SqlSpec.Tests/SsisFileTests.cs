@@ -20,6 +20,7 @@ namespace Syrenor.SqlSpec.Tests
             "<DTS:Property DTS:Name=\"ObjectName\">Warehouse</DTS:Property>" +
             "<DTS:Property DTS:Name=\"DTSID\">{A0000000-0000-0000-0000-000000000002}</DTS:Property>" +
             "<DTS:Property DTS:Name=\"CreationName\">OLEDB</DTS:Property>" +
+            "<DTS:ObjectData><DTS:ConnectionManager><DTS:Property DTS:Name=\"ConnectionString\">Data Source=dw</DTS:Property></DTS:ConnectionManager></DTS:ObjectData>" +
             "</DTS:ConnectionManager>" +
             "<DTS:Variable>" +
             "<DTS:Property DTS:Name=\"ObjectName\">RowCount</DTS:Property>" +
@@ -32,19 +33,34 @@ namespace Syrenor.SqlSpec.Tests
             "</DTS:Executable>" +
             "</DTS:Executable>";
 
+        // the later file format: names and values in DTS: attributes, children in lists
+        private const string LaterPackage =
+            "<?xml version=\"1.0\"?>" +
+            "<DTS:Executable xmlns:DTS=\"www.microsoft.com/SqlServer/Dts\" DTS:ExecutableType=\"Microsoft.Package\" DTS:ObjectName=\"LoadSales\" DTS:DTSID=\"{B0000000-0000-0000-0000-000000000001}\">" +
+            "<DTS:ConnectionManagers><DTS:ConnectionManager DTS:ObjectName=\"SalesDb\" DTS:CreationName=\"OLEDB\" DTS:DTSID=\"{B0000000-0000-0000-0000-000000000002}\">" +
+            "<DTS:ObjectData><DTS:ConnectionManager DTS:ConnectionString=\"Data Source=salesdb;Initial Catalog=Sales;\"/></DTS:ObjectData>" +
+            "</DTS:ConnectionManager></DTS:ConnectionManagers>" +
+            "<DTS:Variables><DTS:Variable DTS:Namespace=\"User\" DTS:ObjectName=\"BatchSize\"><DTS:VariableValue DTS:DataType=\"3\">500</DTS:VariableValue></DTS:Variable></DTS:Variables>" +
+            "<DTS:Executables><DTS:Executable DTS:ExecutableType=\"Microsoft.ExecuteSQLTask\" DTS:ObjectName=\"Truncate staging\" DTS:Description=\"Empties the staging table\">" +
+            "<DTS:ObjectData><SQLTask:SqlTaskData xmlns:SQLTask=\"www.microsoft.com/sqlserver/dts/tasks/sqltask\" SQLTask:SqlStatementSource=\"TRUNCATE TABLE staging.sales\"/></DTS:ObjectData>" +
+            "</DTS:Executable></DTS:Executables>" +
+            "</DTS:Executable>";
+
         [Fact]
         public void IsfFile_DocumentsPackageConnectionAndTask()
         {
             string dir = TestDatabases.NewDirectory("sqlspec_stubs_ssis");
             string file = Path.Combine(dir, "LoadOrders.dtsx");
             File.WriteAllText(file, Package);
+            string later = Path.Combine(dir, "LoadSales.dtsx");
+            File.WriteAllText(later, LaterPackage);
 
             // As SqlSpecUI.GenerateSpec hands the /isf files to the generator.
             DatabaseSpecGenerator sqlspec = new DatabaseSpecGenerator();
             sqlspec.OutputDirectory = Path.Combine(dir, "out");
             sqlspec.DocumentDetail = DocumentDetail.Package | DocumentDetail.Dependency;
-            sqlspec.GenerateXmlOnly = true;
             sqlspec.AddSsisFile(file);
+            sqlspec.AddSsisFile(later);
             sqlspec.GenerateSpec();
 
             XmlDocument xml = new XmlDocument();
@@ -55,6 +71,15 @@ namespace Syrenor.SqlSpec.Tests
             Assert.Equal("Copies the orders", package.GetAttribute("description"));
             Assert.NotNull(package.SelectSingleNode("DTS:Executable/DTS:ConnectionManager/DTS:Property[.='Warehouse']", ns));
             Assert.NotNull(package.SelectSingleNode("DTS:Executable/DTS:Executable/DTS:Property[.='Copy orders']", ns));
+
+            string page = File.ReadAllText(Directory.GetFiles(sqlspec.OutputDirectory, "package_LoadOrders.htm", SearchOption.AllDirectories).Single());
+            foreach (string shown in new string[] { "<td>Warehouse</td>", "<td>Data Source=dw</td>", "<td>RowCount</td>", "<td>Copy orders</td>" })
+                Assert.Contains(shown, page);
+            Assert.DoesNotContain(", ,", page);
+            page = File.ReadAllText(Directory.GetFiles(sqlspec.OutputDirectory, "package_LoadSales.htm", SearchOption.AllDirectories).Single());
+            foreach (string shown in new string[] { "<td>SalesDb</td>", "<td>OLEDB</td>", "<td>User::BatchSize</td>", "<td>500</td>",
+                "<td>Truncate staging</td>", "<td>Empties the staging table</td>", "SqlStatementSource: TRUNCATE TABLE staging.sales" })
+                Assert.Contains(shown, page);
         }
     }
 }
