@@ -93,11 +93,11 @@ namespace Syrenor.SqlSpec
             { "CONSTRAINT_TYPE", "type" }, { "DATA_TYPE", "type" },
             { "ORDINAL_POSITION", "ordinal" }, { "COLUMN_DEFAULT", "defaultValue" }, { "IS_NULLABLE", "allowNull" },
             { "CHARACTER_MAXIMUM_LENGTH", "length" }, { "NUMERIC_PRECISION", "precision" }, { "NUMERIC_SCALE", "scale" },
-            { "DATE_CREATED", "created" }, { "DATE_MODIFIED", "modified" },
+            { "DATE_CREATED", "created" }, { "DATE_MODIFIED", "modified" }, { "COLUMN_FLAGS", "flags" },
         };
 
         /// <summary>The columns that name the row's own object, most specific first.</summary>
-        private static readonly string[] nameColumns = { "VIEW_COLUMN_NAME", "TRIGGER_NAME", "FK_NAME", "INDEX_NAME", "COLUMN_NAME", "CONSTRAINT_NAME", "PROCEDURE_NAME", "TABLE_NAME" };
+        private static readonly string[] nameColumns = { "VIEW_COLUMN_NAME", "TRIGGER_NAME", "FK_NAME", "INDEX_NAME", "COLUMN_NAME", "CONSTRAINT_NAME", "PROCEDURE_NAME", "TABLE_NAME", "TYPE_NAME" };
         #endregion
 
         #region Reader and row copies
@@ -275,7 +275,8 @@ namespace Syrenor.SqlSpec
                 }
             }
 
-            foreach (XmlElement obj in xml.SelectNodes("/database/*[@name and @xtype and @xtype!='SCHEMA']"))
+            // only what code names: not users, roles, logins, jobs and the like
+            foreach (XmlElement obj in xml.SelectNodes("/database/*[self::table or self::view or self::procedure or self::synonym or self::userDefinedType or self::type or self::sequence or self::package or self::rule or self::default or self::domain or self::macro or self::xml_schema_collection][@name and @xtype and @xtype!='SCHEMA']"))
             {
                 string name = obj.GetAttribute("name");
                 string xtype = obj.GetAttribute("xtype");

@@ -58,7 +58,8 @@ namespace Syrenor.SqlSpec.Tests
         public void FetchDependenciesUsingRegularExpressions_FindsReferencedObjectsInCode()
         {
             XmlDocument xml = new XmlDocument();
-            xml.LoadXml("<database><table name='public.orders' xtype='U'/><table name='public.orders_old' xtype='U'/>"
+            // the user is named like the schema that the code qualifies names with
+            xml.LoadXml("<database><user name='public' xtype='USER'/><table name='public.orders' xtype='U'/><table name='public.orders_old' xtype='U'/>"
                 + "<table name='public.v' xtype='V'><code>create view v as select * from \"public\".\"orders\" o</code></table>"
                 + "<procedure name='public.p' xtype='FN'><code>begin return (select count(*) from orders); end</code></procedure></database>");
 
