@@ -32,8 +32,8 @@ namespace Syrenor.SqlSpec
                 // The workspace uses the Jet engine with the admin user and an empty password.
                 Workspace ws = dbEngine.CreateWorkspace("", "admin", "", WorkspaceTypeEnum.dbUseJet);
                 // The data source of the OLE DB connection string supplies the file path for DAO.
-                // The arguments after the path open the file exclusively and read-only.
-                Database db = ws.OpenDatabase(sc.DataSource, true, true, "");
+                // The arguments after the path open the file shared and read-only.
+                Database db = ws.OpenDatabase(sc.DataSource, false, true, "");
                 xml.DocumentElement.SetAttribute("filename", sc.DataSource);
 
                 // load database properties
