@@ -190,9 +190,12 @@ namespace Syrenor.SqlSpec
                     string id = cubeDimId.InnerText;
                     string cname = cubeName.InnerText;
                     string mname = mgName.InnerText;
-                    // Here the cube dimension side is keyed on "cubeName cubeDimensionID", not on
-                    // the cube dimension name.
-                    Util.AddDependency(xml, String.Format("{0} {1}", cname, id),
+                    // Here the cube dimension side is keyed on "cubeName cubeDimensionName", with the
+                    // name looked up from the CubeDimensionID within the same cube.
+                    XmlNode cubeDimNameNode = measureDims[i].SelectSingleNode(String.Format("../../../../Dimensions/Dimension[ID={0}]/Name",
+                        Util.FixStringForXpathAttribute(id)));
+                    string cdname = cubeDimNameNode != null ? cubeDimNameNode.InnerText : id;
+                    Util.AddDependency(xml, String.Format("{0} {1}", cname, cdname),
                         "CubeDimension", String.Format("{0} {1}", cname, mname), "MeasureGroup", Platform.AnalysisServer);
                 }
             }
@@ -257,15 +260,13 @@ namespace Syrenor.SqlSpec
             MajorObject majorObject = currentObject as MajorObject;
             if (majorObject != null)
             {
-                string typeName = majorObject.GetType().Name;
-                string objName = majorObject.Name;
-                // Each major object is processed once, keyed on its type name plus its name. The
-                // two parts are joined with no separator, and objects of the same type and name
-                // under different parents share a key, so only the first one reached gets scripted
-                // and described.
-                if (!this.majorObjects.Contains(typeName + objName))
+                // Each major object is processed once, keyed on its type name plus the names of
+                // the object and each of its parents, so objects of the same type and name under
+                // different parents are each scripted and described.
+                string objKey = GetObjectKey(majorObject);
+                if (!this.majorObjects.Contains(objKey))
                 {
-                    this.majorObjects.Add(typeName + objName);
+                    this.majorObjects.Add(objKey);
 
                     if (generateScript)
                     {
@@ -297,6 +298,17 @@ namespace Syrenor.SqlSpec
 
                 }
             }
+        }
+
+        private static string GetObjectKey(MajorObject mo)
+        {
+            StringBuilder key = new StringBuilder(mo.GetType().Name);
+            for (ModelComponent c = mo; c != null; c = c.Parent as ModelComponent)
+            {
+                NamedComponent n = c as NamedComponent;
+                key.Append('\n').Append(n != null ? n.Name : String.Empty);
+            }
+            return key.ToString();
         }
 
         private void FetchProperties(MajorObject mo, XmlDocument xml)

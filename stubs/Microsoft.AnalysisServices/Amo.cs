@@ -38,10 +38,21 @@ namespace Microsoft.AnalysisServices
     #endregion
 
     #region Base types
-    /// <summary>An object that is scripted and has dependents and references.</summary>
-    public abstract class MajorObject
+    /// <summary>A part of the object model, held by its parent.</summary>
+    public abstract class ModelComponent
+    {
+        public ModelComponent Parent { get; }
+    }
+
+    /// <summary>A part of the object model that has a name.</summary>
+    public abstract class NamedComponent : ModelComponent
     {
         public string Name { get; set; }
+    }
+
+    /// <summary>An object that is scripted and has dependents and references.</summary>
+    public abstract class MajorObject : NamedComponent
+    {
         public string ID { get; set; }
         public string Description { get; set; }
         public DateTime CreatedTimestamp { get; }
@@ -140,12 +151,12 @@ namespace Microsoft.AnalysisServices
     {
         public long EstimatedRows { get; }
         public long EstimatedSize { get; }
-        public Cube Parent { get; }
+        public new Cube Parent { get; }
     }
 
     public class CubePermission : MajorObject
     {
-        public Cube Parent { get; }
+        public new Cube Parent { get; }
     }
 
     public class DataSourceView : MajorObject
