@@ -25,6 +25,7 @@ namespace Syrenor.SqlSpec {
             // MySQL as not installed.
             Initialize();
             this.wizard = wizard;
+            this.progress = wizard;
 		}
 
         /// <summary>
