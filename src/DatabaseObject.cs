@@ -23,6 +23,8 @@ namespace Syrenor.SqlSpec {
   /// Two objects are equal only when all five fields match, using ordinal string comparison.
   /// </summary>
   public static bool operator==(DatabaseObject lhs, DatabaseObject rhs) {
+   if(object.ReferenceEquals(lhs, rhs)) return true;
+   if(object.ReferenceEquals(lhs, null) || object.ReferenceEquals(rhs, null)) return false;
    return lhs.platform == rhs.platform
     && lhs.server == rhs.server
     && lhs.xtype == rhs.xtype
@@ -38,7 +40,7 @@ namespace Syrenor.SqlSpec {
    return this == (DatabaseObject)o;
   }
   public override int GetHashCode() {
-   return base.GetHashCode();
+   return ToString().GetHashCode();
   }
  }
 }
