@@ -144,9 +144,9 @@ SELECT distinct case when isproc in ('t','T') then 'P' else 'FN' end, owner, pro
                         catch (Exception ex) { LogException(ex); }
                     }
 
-                    // This is not wrapped in a try block, so a failure here ends the whole
-                    // document and is reported by GetXml together with the last query.
-                    FetchTheRest(command, xml);
+                    // A failure here is logged, and the remaining steps still run.
+                    try { FetchTheRest(command, xml); }
+                    catch (Exception ex) { LogException(ex); }
 
                     if (Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Procedure)|| Util.GetDetail(detail, Syrenor.Visible.DocumentDetail.Function))
                     {
@@ -917,6 +917,7 @@ FROM sysprocedures order by procname";
 
             if (omitSystemObjects)
                 query += " and st.tabid > 99";
+            query += " order by sc.constrid, c.seqno";
 
             c.CommandText = currentQuery = query;
             using (IDataReader reader = c.ExecuteReader())
@@ -926,8 +927,18 @@ FROM sysprocedures order by procname";
                 int ownerOrd = reader.GetOrdinal("owner");
                 int tableOrd = reader.GetOrdinal("idxname");
                 int typeOrd = reader.GetOrdinal("constrtype");
+                int constrIdOrd = reader.GetOrdinal("constrid");
+                int checkTextOrd = reader.GetOrdinal("checktext");
                 while (reader.Read())
                 {
+                    XmlElement existing = (XmlElement)xml.SelectSingleNode(string.Format("/database/table/constraint[@constrid={0}]", Convert.ToInt32(reader.GetValue(constrIdOrd))));
+                    if (existing != null)
+                    {
+                        if (!reader.IsDBNull(checkTextOrd))
+                            existing.SetAttribute("checktext", existing.GetAttribute("checktext") + reader.GetString(checkTextOrd));
+                        continue;
+                    }
+
                     XmlElement elem = xml.CreateElement("constraint");
                     elem.SetAttribute("name", GetTwoPartName(reader, ownerOrd, nameOrd));
 
@@ -1000,7 +1011,10 @@ FROM sysprocedures order by procname";
 
             indexes = xml.SelectNodes("/database/table/constraint");
             for (int i = 0; i < indexes.Count; i++)
-                AddConstraintDetails((XmlElement)indexes[i], xml);
+            {
+                try { AddConstraintDetails((XmlElement)indexes[i], xml); }
+                catch (Exception ex) { LogException(ex); }
+            }
         }
 
         /// <summary>
