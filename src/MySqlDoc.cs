@@ -376,10 +376,9 @@ to the directory where SqlSpec.exe is installed.";
                     elem.SetAttribute("xtype", xtype == "PROCEDURE" ? "P" : "FN");
                     elem.SetAttribute("name", name);
 
-                    // Dictionary.Add throws on a duplicate key. This assumes a procedure and a
-                    // function in the same schema never share a name, because the error would end
-                    // the whole GetXml call.
-                    procNames.Add(name, xtype);
+                    // A procedure and a function in the same schema may share a name, so the
+                    // indexer is used and the later entry replaces the earlier one.
+                    procNames[name] = xtype;
 
                     Util.GetCell(elem, "dtd_identifier", reader, "DTD_IDENTIFIER");
                     Util.GetCell(elem, "external_name", reader, "EXTERNAL_NAME");
@@ -447,20 +446,22 @@ to the directory where SqlSpec.exe is installed.";
                             {
                                 //remove "param (direction) [data]" (so direction is optional)
                                 string[] splits = parameters[i].Trim().Split(' ');
-                                // Procedure entries read "DIRECTION name type...", so splits[0] is
-                                // the direction and splits[1] the name. An entry with no direction
-                                // shifts every part by one, and an entry with a single word
-                                // throws. That exception is caught below and the parameter is
-                                // skipped.
+                                // Procedure entries read "[DIRECTION] name type...". When the
+                                // first word is IN, OUT or INOUT it is the direction; otherwise
+                                // the entry starts at the name and the direction is IN. An entry
+                                // with too few words throws. That exception is caught below and
+                                // the parameter is skipped.
                                 if (xtype == "PROCEDURE")
                                 {
+                                    string dir = splits[0].Trim().ToUpperInvariant();
+                                    int first = (dir == "IN" || dir == "OUT" || dir == "INOUT") ? 1 : 0;
                                     string data = "";
-                                    for (int s = 2; s < splits.Length; s++)
+                                    for (int s = first + 1; s < splits.Length; s++)
                                     {
                                         data += splits[s] + " ";
                                     }
                                     //parm name, data, direction
-                                    AddParam(xml, i, reader.GetString(0), splits[1].Trim(), data.Trim(), splits[0].Trim());
+                                    AddParam(xml, i, reader.GetString(0), splits[first].Trim(), data.Trim(), first == 1 ? splits[0].Trim() : "IN");
                                 }
                                 else if (xtype == "FUNCTION")
                                 {
