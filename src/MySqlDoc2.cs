@@ -347,14 +347,14 @@ to the directory where SqlSpec.exe is installed.";
 
 		/// <summary>
 		/// Adds a &lt;recentChange&gt; element for each direct child of &lt;database&gt; that has
-		/// xtype, name and a created or update_time attribute. An element is recent when either
+		/// xtype, name and a created or modified attribute. An element is recent when either
 		/// date is within whatsNewHours of the local time now.
 		/// </summary>
 		private void FetchWhatsNew(XmlDocument xml)
 		{
 			DateTime now = DateTime.Now;
 
-			XmlNodeList nodes = xml.SelectNodes("/database/*[@xtype and @name and (@created or @update_time)]");
+			XmlNodeList nodes = xml.SelectNodes("/database/*[@xtype and @name and (@created or @modified)]");
 			for(int i = 0; i < nodes.Count; i++)
 			{
 				XmlElement node = (XmlElement)nodes[i];
@@ -365,8 +365,8 @@ to the directory where SqlSpec.exe is installed.";
 				DateTime created = string.IsNullOrEmpty(node.GetAttribute("created")) ? 
 					DateTime.MinValue : Convert.ToDateTime(node.GetAttribute("created"));
 
-				DateTime modified = string.IsNullOrEmpty(node.GetAttribute("update_time")) ? 
-					DateTime.MinValue : Convert.ToDateTime(node.GetAttribute("update_time"));
+				DateTime modified = string.IsNullOrEmpty(node.GetAttribute("modified")) ? 
+					DateTime.MinValue : Convert.ToDateTime(node.GetAttribute("modified"));
 
 				// An element is skipped only when both dates are at least whatsNewHours old. For
 				// example, with whatsNewHours = 24, created 30 hours ago and updated 5 hours ago,
@@ -514,9 +514,9 @@ to the directory where SqlSpec.exe is installed.";
 					// GetXmlImpl and in the DDL step below.
 					procElem.SetAttribute("xtype", type == "PROCEDURE" ? "P" : "FN");
 					procElem.SetAttribute("name", name);
-					// Dictionary.Add throws on a repeated name. A procedure and a function sharing
-					// a name would therefore abort the whole run through GetXml.
-					names.Add(name, type);
+					// A procedure and a function may share a name, so a later entry replaces an
+					// earlier one.
+					names[name] = type;
 
 					Util.GetCell(procElem, "dtd_identifier", r, "DTD_IDENTIFIER");
 					Util.GetCell(procElem, "external_name", r, "EXTERNAL_NAME");
@@ -988,7 +988,7 @@ to the directory where SqlSpec.exe is installed.";
 						XmlElement column = xml.CreateElement("column");
 						
 						Util.GetCell(column, "name", r, "Field");
-						Util.GetCell(column, "ordinal", r, (++ordinal).ToString());
+						column.SetAttribute("ordinal", (++ordinal).ToString());
 						Util.GetCell(column, "defaultValue", r, "Default");
 						Util.GetCell(column, "allowNull", r, "Null");
 						Util.GetCell(column, "type", r, "Type");
