@@ -474,12 +474,11 @@ namespace Syrenor.SqlSpec
 					}
 
 					// Config-file excludes not already on the left go to the right, whether or not
-					// they were excluded last time. Only right.Add is used here, with no Contains
-					// check, so an object also reported by the server can appear twice on the
-					// right.
+					// they were excluded last time. An object already on the right, such as one
+					// also reported by the server, is not added a second time.
 					foreach (DatabaseObject o in excludeList)
 					{
-						if (!left.Contains(o))
+						if (!left.Contains(o) && !right.Contains(o))
 						{
 							if (excluded.Contains(o))
 								right.Add(o);
