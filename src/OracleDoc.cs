@@ -1527,13 +1527,17 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
                         string name = reader.GetString(nameIndex);
                         string type = reader.GetString(typeIndex);
                         XmlNodeList nodes = xml.SelectNodes("/database/procedure[@name=" + Util.FixStringForXpathAttribute(name) + " and @object_type=" + Util.FixStringForXpathAttribute(type) + "]");
-                        // Overloads are numbered 1..n in document order and ";n" is appended to
-                        // the name. FetchParameters looks procedures up by "name;OVERLOAD", so
-                        // this numbering has to line up with the OVERLOAD value in all_arguments.
+                        // Overloads take the OVERLOAD value from all_procedures, falling back to
+                        // 1..n in document order, and ";n" is appended to the name.
+                        // FetchParameters looks procedures up by "name;OVERLOAD", so this
+                        // numbering has to line up with the OVERLOAD value in all_arguments.
                         for (int i = 0; i < nodes.Count; i++)
                         {
-                            ((XmlElement)nodes[i]).SetAttribute("overload", (i + 1).ToString());
-                            ((XmlElement)nodes[i]).SetAttribute("name", string.Format("{0};{1}", name, i + 1));
+                            string ovl = ((XmlElement)nodes[i]).GetAttribute("overload");
+                            if (string.IsNullOrEmpty(ovl))
+                                ovl = (i + 1).ToString();
+                            ((XmlElement)nodes[i]).SetAttribute("overload", ovl);
+                            ((XmlElement)nodes[i]).SetAttribute("name", string.Format("{0};{1}", name, ovl));
                         }
                     }
                 }
@@ -1679,10 +1683,9 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
                             {
                                 XmlElement xmlIndex = xml.CreateElement("index");
                                 xmlIndex.SetAttribute("xtype", "INDEX");
-                                // The index name is table-qualified ("OWNER.TABLE.INDEX").
-                                // Partitions look indexes up as "OWNER.INDEX", and DDL lookups use
-                                // the index name attribute, so the forms differ.
-                                xmlIndex.SetAttribute("name", string.Format(twoPartName, table, reader.GetString(nameIndex)));
+                                // The index name is owner-qualified ("OWNER.INDEX"), the form
+                                // used by partition and DDL lookups.
+                                xmlIndex.SetAttribute("name", string.Format(twoPartName, owner, reader.GetString(nameIndex)));
 
                                 if (size > -1)
                                     xmlIndex.SetAttribute("indexsizeKB", size.ToString());
@@ -1751,8 +1754,8 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
 
                     while (reader.Read())
                     {
-                        // Partitions look indexes up as "OWNER.INDEX", which differs from the
-                        // table-qualified name set in FetchIndexes.
+                        // Partitions look indexes up as "OWNER.INDEX", the name set in
+                        // FetchIndexes.
                         string index = string.Format(twoPartName, reader.GetString(ownerIndex), reader.GetString(nameIndex));
 
                         XmlNode node = xml.SelectSingleNode("/database/table/index[@name=" + Util.FixStringForXpathAttribute(index) + "]");
