@@ -658,7 +658,7 @@ select name, 'P' from sqlprocedure
                 // Takes the text after "create table " (13 characters) up to the next line break,
                 // dropping one more trailing character. The shown arithmetic assumes a line shaped
                 // like "create table name (" followed by CRLF.
-                string name = allText.Substring(i + 13, allText.IndexOf("\r\n", i + 13) - i - 14);
+                string name = allText.Substring(i + 13, allText.IndexOf("\r\n", i + 13) - i - 14).Trim();
 
                 XmlNode table = xml.SelectSingleNode(string.Format("/database/table[@name={0}]", Util.FixStringForXpathAttribute(name)));
                 if (table != null)
