@@ -215,9 +215,9 @@ and t.specific_schema not in ({0})
 union
 select distinct
 	n2.nspname||'.'||c2.relname as dependentObjectName
-	,case c2.relkind when 'r' then 'U' when 'i' then 'INDEX' when 'S' then 'SEQUENCE' when 'v' then 'V' when 'c' then 'UDT' when 't' then 'U' end as dependentObjectType
+	,case c2.relkind when 'r' then 'U' when 'i' then 'INDEX' when 'S' then 'SEQUENCE' when 'v' then 'V' when 'c' then 'UDT' when 't' then 'U' else 'UNKNOWN' end as dependentObjectType
 	,n1.nspname||'.'||c1.relname as objName
-	,case c1.relkind when 'r' then 'U' when 'i' then 'INDEX' when 'S' then 'SEQUENCE' when 'v' then 'V' when 'c' then 'UDT' when 't' then 'U' end as xtype
+	,case c1.relkind when 'r' then 'U' when 'i' then 'INDEX' when 'S' then 'SEQUENCE' when 'v' then 'V' when 'c' then 'UDT' when 't' then 'U' else 'UNKNOWN' end as xtype
 from pg_depend p
 join pg_class c1 on c1.oid=p.refobjid
 join pg_namespace n1 on n1.oid = c1.relnamespace
@@ -1279,14 +1279,13 @@ where 1=1 {0}", omitSystemObjects ? "and t.udt_schema not in ('information_schem
                                         byte[] bytes = o as byte[];
                                         value = "0x";
 
-                                        // Each byte becomes up to two hex digits, so at most half
+                                        // Each byte becomes two hex digits, so at most half
                                         // the cell limit of bytes is shown, e.g. a limit of 100
-                                        // shows 50 bytes; "X" drops a leading zero, so bytes below
-                                        // 16 give one digit.
+                                        // shows 50 bytes.
                                         int len = bytes.Length > maxCharsForSampleRowCell / 2 ? maxCharsForSampleRowCell / 2 : bytes.Length;
 
                                         for (int k = 0; k < len; k++)
-                                            value += ((byte)bytes[k]).ToString("X");
+                                            value += ((byte)bytes[k]).ToString("X2");
                                     }
                                     else
                                     {
