@@ -205,14 +205,15 @@ namespace Syrenor.SqlSpec
                 prc.StartInfo.RedirectStandardError = true;
                 prc.StartInfo.Arguments = String.Format(" -B -b -s -o \"{0}\" -L {1};{2};{3} {4}", dataFile, ServerName, ddlgenUser, ddlgenPass, DatabaseName);
                 prc.Start();
-                // The process is waited on before stderr is read. Output is only read after exit.
+                // Output is drained in the background and stderr is read before waiting on the process.
+                prc.BeginOutputReadLine();
+                string error = prc.StandardError.ReadToEnd();
                 prc.WaitForExit();
                 int returnValue = prc.ExitCode;
                 // On a non-zero exit the tool's stderr goes to progress at level 50 and no DDL is
                 // attached. The rest of the document is still returned.
                 if (prc.ExitCode != 0)
                 {
-                    string error = prc.StandardError.ReadToEnd();
                     OnProgress(new ProgressEventArgs(String.Format("ddlgen.exe failed, error follows:{0}{0}{1}", Environment.NewLine, error), 50));
                     return;
                 }
@@ -367,9 +368,9 @@ namespace Syrenor.SqlSpec
                     // cannot cause a match. A statement with no '(' makes IndexOf return -1, and
                     // Substring then throws.
                     string tbl2 = tbl.Substring(0, tbl.IndexOf('(')).ToLower();
-                    // Substring matching means a table named "order" also matches "CREATE TABLE
-                    // orders". The first statement in file order is taken.
-                    if (tbl2.Contains(tableName3))
+                    // The table name must equal a whole word of that text. The first statement in
+                    // file order is taken.
+                    if (Array.IndexOf(tbl2.Split(new char[] { ' ', '\t', '\r', '\n', '"', '.' }, StringSplitOptions.RemoveEmptyEntries), tableName3) >= 0)
                     {
                         XmlElement newXmlElement2 = xml.CreateElement("code");
                         newXmlElement2.InnerText = Util.ReplaceInvalidChars(tbl);
@@ -387,8 +388,9 @@ namespace Syrenor.SqlSpec
                 foreach (string vw in views)
                 {
                     // Views are matched on the text before the first '(', like tables, and a view
-                    // statement without '(' throws here.
-                    string vw2 = vw.Substring(0, vw.IndexOf('(')).ToLower();
+                    // statement without '(' is compared in full.
+                    int vwParen = vw.IndexOf('(');
+                    string vw2 = vw.Substring(0, vwParen < 0 ? vw.Length : vwParen).ToLower();
                     if (vw2.Contains(viewName))
                     {
                         XmlElement newXmlElement3 = xml.CreateElement("code");
