@@ -34,7 +34,7 @@ namespace Syrenor.SqlSpec
             this.usePackageStore = usePackageStore;
             if (usePackageStore)
             {
-                this.ssisServerName = serverName;
+                this.ssisServerName = (serverName.Contains("\\") ? serverName.Substring(0, serverName.IndexOf("\\")) : serverName);
             }
             else
             {
