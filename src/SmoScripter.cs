@@ -906,7 +906,7 @@ namespace Syrenor.SqlSpec
                     // A procedure is kept when the database compatibility level is 80 or lower, or
                     // when it has an assembly name, meaning a CLR procedure. The element is
                     // appended even when DDL is off, with empty text.
-                    if (db.CompatibilityLevel <= CompatibilityLevel.Version80 || sp.AssemblyName != null)
+                    if (db.CompatibilityLevel <= CompatibilityLevel.Version80 || !string.IsNullOrEmpty(sp.AssemblyName))
                     {
                         XmlElement code = xml.CreateElement("code");
                         code.SetAttribute("name", string.Format("[{0}].[{1}]", sp.Schema, sp.Name));
@@ -929,7 +929,7 @@ namespace Syrenor.SqlSpec
                 {
                     // We only want to get CLR functions, so skip any others.
                     //
-                    if (!udf.IsEncrypted && udf.AssemblyName != null)
+                    if (!udf.IsEncrypted && !string.IsNullOrEmpty(udf.AssemblyName))
                     {
                         XmlElement code = xml.CreateElement("code");
                         code.SetAttribute("name", string.Format("[{0}].[{1}]", udf.Schema, udf.Name));
