@@ -331,9 +331,10 @@ namespace Syrenor.SqlSpec
 			}
 			catch (Exception ex)
 			{
-				// The error is logged and not rethrown. The rest of this folder's items are
-				// skipped.
+				// The error is logged and not rethrown, except at the root so that the 2010
+				// endpoint can be tried. The rest of this folder's items are skipped.
 				this.LogException(string.Format("ListChildren failed on object '{0}' of type '{1}'", path, catalogItemType), ex);
+				if (catalogItemType == null) throw;
 			}
 		}
 
@@ -456,9 +457,12 @@ namespace Syrenor.SqlSpec
 			}
 			// The version attributes are set even when property enumeration failed. They come from
 			// the server info header of the last response.
-			xml.DocumentElement.SetAttribute("version", rs.ServerInfoHeaderValue.ReportServerVersion);
-			xml.DocumentElement.SetAttribute("build", rs.ServerInfoHeaderValue.ReportServerVersionNumber);
-			xml.DocumentElement.SetAttribute("edition", rs.ServerInfoHeaderValue.ReportServerEdition);
+			if (rs.ServerInfoHeaderValue != null)
+			{
+				xml.DocumentElement.SetAttribute("version", rs.ServerInfoHeaderValue.ReportServerVersion);
+				xml.DocumentElement.SetAttribute("build", rs.ServerInfoHeaderValue.ReportServerVersionNumber);
+				xml.DocumentElement.SetAttribute("edition", rs.ServerInfoHeaderValue.ReportServerEdition);
+			}
 			xml.DocumentElement.SetAttribute("currentTime", DateTime.Now.ToString());
 		}
 		private void FetchServerProperties(XmlDocument xml, ReportingService2010 rs)
@@ -480,9 +484,12 @@ namespace Syrenor.SqlSpec
 			}
 			// These are read from the header returned by the preceding call, so they come after
 			// GetSystemProperties.
-			xml.DocumentElement.SetAttribute("version", rs.ServerInfoHeaderValue.ReportServerVersion);
-			xml.DocumentElement.SetAttribute("build", rs.ServerInfoHeaderValue.ReportServerVersionNumber);
-			xml.DocumentElement.SetAttribute("edition", rs.ServerInfoHeaderValue.ReportServerEdition);
+			if (rs.ServerInfoHeaderValue != null)
+			{
+				xml.DocumentElement.SetAttribute("version", rs.ServerInfoHeaderValue.ReportServerVersion);
+				xml.DocumentElement.SetAttribute("build", rs.ServerInfoHeaderValue.ReportServerVersionNumber);
+				xml.DocumentElement.SetAttribute("edition", rs.ServerInfoHeaderValue.ReportServerEdition);
+			}
 			xml.DocumentElement.SetAttribute("currentTime", DateTime.Now.ToString());
 		}
 
