@@ -310,7 +310,7 @@ select
     ,sum(data_pages(db_id(), so.id, so.indid)) * 2 as indexsizeKB
 from sysindexes so 
 where id in (select id from sysobjects where type in ('U','{0}'))
-group by name,id
+group by id
 ";
 
         private const string indexSizes15 = @"
@@ -667,8 +667,10 @@ group by si.name,si.id
                     xtype = r.GetString(xtypeord);
                     if (IsObjectExcluded(name, xtype, this.DatabaseName, this.ServerName))
                         continue;
-                    // parentid can be NULL when no table points at the trigger; GetInt32 then
-                    // throws and ends the whole trigger fetch.
+                    // parentid can be NULL when no table points at the trigger; such a trigger
+                    // is skipped.
+                    if (r.IsDBNull(parentidord))
+                        continue;
                     XmlNode table = xml.SelectSingleNode(string.Format("/database/table[@id={0}]", r.GetInt32(parentidord)));
                     if (table != null)
                     {
@@ -873,16 +875,19 @@ group by si.name,si.id
                         p.StartInfo.RedirectStandardOutput = true;
                         p.StartInfo.RedirectStandardError = true;
                         p.StartInfo.Arguments = string.Format(@" ""-U{0}"" ""-P{1}"" ""-D{2}"" ""-S{3}"" -TU -F% ""-N{4}""", ddlgenUser, ddlgenPass, this.DatabaseName, this.ddlgenServer, tableName);
+                        StringBuilder errBuf = new StringBuilder();
+                        p.ErrorDataReceived += delegate(object s, DataReceivedEventArgs ea) { if (ea.Data != null) lock (errBuf) { errBuf.AppendLine(ea.Data); } };
                         p.Start();
+                        p.BeginErrorReadLine();
                         // Standard output is read to the end before WaitForExit, so a full output
                         // pipe cannot block the child process.
                         string output = p.StandardOutput.ReadToEnd();
                         p.WaitForExit();
                         if (p.ExitCode != 0)
                         {
-                            // Standard error is read only after the process exits, so a large
-                            // amount of error output can fill its pipe before that point.
-                            string err = p.StandardError.ReadToEnd();
+                            // Standard error is collected as it arrives while the process runs.
+                            string err;
+                            lock (errBuf) { err = errBuf.ToString(); }
                             OnProgress(string.Format("ddlgen.bat failed scripting table {0}, error follows:\r\n\r\n{1}", tableName, err));
                             // On a non-zero exit code, any output that was produced is still kept
                             // as the table's code; only empty output skips the table.
