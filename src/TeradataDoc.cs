@@ -430,7 +430,7 @@ order by TableName, IndexNumber, ColumnPosition;
 
                 while (r.Read())
                 {
-                    string xtype = GetXtypeFromKind(r.GetString(kindOrd));
+                    string xtype = GetXtypeFromKind(r.GetString(kindOrd).Trim());
                     // INDEX kinds also get "column", but they are not attached below, because only
                     // U and V go to tables and the procedure lookup finds no INDEX procedure.
                     string nodeName = xtype == "U" || xtype == "V" || xtype == "INDEX" ? "column" : "param";
@@ -482,10 +482,9 @@ order by TableName, IndexNumber, ColumnPosition;
                         if (!String.IsNullOrEmpty(comment))
                             Util.AddExtendedProperty(xml, comment, r.GetString(columnOrd), "COLUMN", table);
 
-                        // The shortname and xtype are put into the xpath without escaping, unlike
-                        // the name lookups elsewhere in this file. A row with no matching element
-                        // is dropped.
-                        XmlNode n = xml.SelectSingleNode(String.Format("/database/table[@shortname='{0}' and @xtype='{1}']", table, xtype));
+                        // The shortname is escaped for the xpath, like the name lookups elsewhere
+                        // in this file. A row with no matching element is dropped.
+                        XmlNode n = xml.SelectSingleNode(String.Format("/database/table[@shortname={0} and @xtype='{1}']", Util.FixStringForXpathAttribute(table), xtype));
                         if (n != null)
                             n.AppendChild(colEle);
                     }
@@ -495,7 +494,7 @@ order by TableName, IndexNumber, ColumnPosition;
                             // no column in table to save
                             Util.AddExtendedProperty(xml, comment, r.GetString(columnOrd), "PARAMETER", table);
 
-                        XmlNode n = xml.SelectSingleNode(String.Format("/database/procedure[@shortname='{0}' and @xtype='{1}']", table, xtype));
+                        XmlNode n = xml.SelectSingleNode(String.Format("/database/procedure[@shortname={0} and @xtype='{1}']", Util.FixStringForXpathAttribute(table), xtype));
                         if (n != null)
                             n.AppendChild(colEle);
                     }
