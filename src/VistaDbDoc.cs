@@ -404,7 +404,7 @@ namespace Syrenor.SqlSpec
                     // text, which sits in the same list, the window is shorter than the fixed
                     // text. The window is compared in lower case because currTableName was
                     // lowered.
-                    string firstLine = tableDdl.Substring(0, 15 + currTableName.Length).ToLower();
+                    string firstLine = tableDdl.Substring(0, Math.Min(tableDdl.Length, 15 + currTableName.Length)).ToLower();
                     if (firstLine.Contains(currTableName))
                     {
                         XmlElement code = xml.CreateElement("code");
@@ -422,7 +422,7 @@ namespace Syrenor.SqlSpec
                     {
                         // Only the first ALTER TABLE found for this table is appended, because of
                         // the break below.
-                        string firstLine = alterTable.Substring(0, 15 + currTableName.Length).ToLower();
+                        string firstLine = alterTable.Substring(0, Math.Min(alterTable.Length, 15 + currTableName.Length)).ToLower();
                         if (firstLine.Contains(currTableName))
                         {
                             writtenTables[r].SelectSingleNode("code").InnerText += string.Format("\r\n\r\n{0}", alterTable);
