@@ -49,11 +49,11 @@ namespace Syrenor.SqlSpec {
       && propertyData.Value != null
       && !string.IsNullOrEmpty(propertyData.Value.ToString())
      ) {
-      // String arrays are joined with commas, so {"a","b"} becomes "a, b".
-      if(propertyData.Value is string[]) {
-       string[] arr = (string[])propertyData.Value;
+      // Arrays are joined with commas, so {"a","b"} becomes "a, b".
+      if(propertyData.Value is System.Array) {
+       System.Array arr = (System.Array)propertyData.Value;
        string acc = string.Empty;
-       foreach(string s in arr) {
+       foreach(object s in arr) {
         if(!string.IsNullOrEmpty(acc)) acc += ", ";
         acc += s;
        }
