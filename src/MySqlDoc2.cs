@@ -574,7 +574,8 @@ to the directory where SqlSpec.exe is installed.";
 
 						// Splits only on comma followed by a space, so "decimal(10,2)" stays in
 						// one piece. A procedure entry reads "IN qty decimal(10,2)", giving mode,
-						// name and type. A function entry reads "qty decimal(10,2)", giving name
+						// name and type; with no mode word it reads "qty decimal(10,2)" and the
+						// mode is IN. A function entry reads "qty decimal(10,2)", giving name
 						// and type. A parameter that fails to parse is logged and skipped; the
 						// rest are kept.
 						string[] parameters = paramList.Split(new string[]{", "}, StringSplitOptions.RemoveEmptyEntries);
@@ -585,16 +586,17 @@ to the directory where SqlSpec.exe is installed.";
 								string[] pieces = parameters[j].Trim().Split(new char[]{' '});
 								if(type == "PROCEDURE")
 								{
-									
+									string mode = pieces[0].Trim().ToUpperInvariant();
+									int first = (mode == "IN" || mode == "OUT" || mode == "INOUT") ? 1 : 0;
 									string dataType = "";
 
-									for(int i = 2; i < pieces.Length; i++)
+									for(int i = first + 1; i < pieces.Length; i++)
 									{
 										dataType += pieces[i] + " ";
 									}
 									// Column 0 of procParams is the routine name. j is the
 									// zero-based position in the list.
-									AddParam(xml, j, r.GetString(0), pieces[1].Trim(), dataType.Trim(), pieces[0].Trim());
+									AddParam(xml, j, r.GetString(0), pieces[first].Trim(), dataType.Trim(), first == 1 ? pieces[0].Trim() : "IN");
 								}
 								else if(type == "FUNCTION")
 								{
