@@ -425,14 +425,13 @@ namespace Syrenor.SqlSpec
                                     {
                                         x = o as byte[];
                                         s = "0x";
-                                        // Each byte becomes up to two hex digits, so only half of
+                                        // Each byte becomes two hex digits, so only half of
                                         // maxCharsForSampleRowCell bytes are taken. With a limit
-                                        // of 50, at most 25 bytes are read. "X" has no padding, so
-                                        // bytes below 0x10 give one digit.
+                                        // of 50, at most 25 bytes are read.
                                         aix = x.Length > maxCharsForSampleRowCell / 2 ? maxCharsForSampleRowCell / 2 : x.Length;
                                         for (b = 0; b < aix; b++ )
                                         {
-                                            s += x[b].ToString("X"); 
+                                            s += x[b].ToString("X2"); 
                                         }
                                     }
                                     else

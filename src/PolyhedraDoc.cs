@@ -175,13 +175,11 @@ select name, 'P' from sqlprocedure
                                         Byte[] data = drtValue as byte[];
                                         val = "0x";
                                         // Binary values are limited to half the cell size in
-                                        // bytes. "X" writes no leading zero, so byte 0x0A shows as
-                                        // "A" and the hex string can be shorter than two
-                                        // characters per byte.
+                                        // bytes, two hex digits a byte.
                                         int maxChar = data.Length > maxCharsForSampleRowCell / 2 ? maxCharsForSampleRowCell / 2 : data.Length;
                                         for (int k = 0; k < maxChar; k++)
                                         {
-                                            val += data[k].ToString("X");
+                                            val += data[k].ToString("X2");
                                         }
                                     }
                                     else
