@@ -56,13 +56,20 @@ namespace Syrenor.SqlSpec.Tests
                 c.Open();
                 TestDatabases.Execute(c, "DROP DATABASE IF EXISTS sqlspec_mysql_doc", "CREATE DATABASE sqlspec_mysql_doc", "USE sqlspec_mysql_doc");
                 TestDatabases.Execute(c, schema);
-                TestDatabases.Execute(c, "CREATE TRIGGER tr_orders BEFORE INSERT ON orders FOR EACH ROW SET NEW.total = NEW.total");
+                TestDatabases.Execute(c, "CREATE TRIGGER tr_orders BEFORE INSERT ON orders FOR EACH ROW SET NEW.total = NEW.total",
+                    "CREATE PROCEDURE orders_of(customer int) SELECT id FROM orders WHERE customer_id = customer",
+                    "CREATE PROCEDURE order_total() SELECT sum(total) FROM orders",
+                    "CREATE FUNCTION order_total() RETURNS int RETURN 1");
             }
 
             XmlDocument xml = Generate(g => g.AddMySqlConnectionString("server=localhost;database=sqlspec_mysql_doc;uid=sqlspec;pwd=sqlspec;"));
 
             AssertDocumented(xml, "");
             Assert.NotNull(xml.SelectSingleNode("//*[@name='tr_orders']"));
+            // A procedure and a function may share a name; a parameter without a direction is IN.
+            Assert.NotNull(xml.SelectSingleNode("/database/procedure[@name='order_total' and @xtype='P']"));
+            Assert.NotNull(xml.SelectSingleNode("/database/procedure[@name='order_total' and @xtype='FN']"));
+            Assert.NotNull(xml.SelectSingleNode("/database/procedure[@name='orders_of']/param[@name='customer' and @datatype='int' and @inOut='IN']"));
         }
 
         [Fact]
