@@ -421,7 +421,7 @@ to the directory where SqlSpec.exe is installed.";
 			if (this.majorVersion > 4 && Util.GetDetail(detail, DocumentDetail.DatabaseProperty))
 			{
 				// Runs only on version 5 and above, where INFORMATION_SCHEMA.SCHEMATA exists.
-				c.CommandText = currentQuery = currentQuery = string.Format(databaseQuery, EscapeLiteral(connection.Database));
+				c.CommandText = currentQuery = string.Format(databaseQuery, EscapeLiteral(connection.Database));
 				using(IDataReader r = c.ExecuteReader())
 				{
 					while(r.Read())

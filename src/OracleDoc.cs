@@ -488,7 +488,7 @@ ODBC error was:
             currentQuery = string.Format(@"select * from all_policies where OBJECT_OWNER='{0}' order by POLICY_NAME asc", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int nameIndex = reader.GetOrdinal("POLICY_NAME");
@@ -545,7 +545,7 @@ ODBC error was:
             currentQuery = string.Format(whatsNew, whatsNewHours, Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -570,7 +570,7 @@ ODBC error was:
             currentQuery = string.Format(materializedViewQuery, Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -614,7 +614,7 @@ ODBC error was:
                     currentQuery = string.Format(columnsQuery, Literal(owner), Literal(mview_name));
                     using (IDbCommand command = connection.CreateCommand())
                     {
-                        command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                        command.CommandText = currentQuery; command.CommandTimeout = timeout;
                         using (IDataReader reader = command.ExecuteReader())
                         {
                             int fieldCount = reader.FieldCount;
@@ -686,7 +686,7 @@ ODBC error was:
             currentQuery = string.Format(@"select * from ALL_OBJECTS where OBJECT_TYPE='PACKAGE' and OWNER='{0}'", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -731,7 +731,7 @@ ODBC error was:
                                         order by TYPE, NAME, LINE asc", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int ownerIndex = reader.GetOrdinal("OWNER");
@@ -813,7 +813,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlTablesMSDAORA : ddlTables, Literal(schema), Literal(node.GetAttribute("table_name")));
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
 
@@ -826,7 +826,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlGenericMSDAORA : ddlGeneric, Literal(schema), Literal(node.GetAttribute("view_name")), "VIEW");
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
 
@@ -839,7 +839,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlGenericMSDAORA : ddlGeneric, Literal(schema), Literal(node.GetAttribute("object_name")), "FUNCTION");
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
 
@@ -852,7 +852,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlGenericMSDAORA : ddlGeneric, Literal(schema), Literal(node.GetAttribute("object_name")), "PROCEDURE");
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
 
@@ -865,7 +865,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlGenericMSDAORA : ddlGeneric, Literal(schema), Literal(node.GetAttribute("trigger_name")), "TRIGGER");
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
 
@@ -875,7 +875,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlGenericMSDAORA : ddlGeneric, Literal(schema), Literal(nodes[i].Value), "INDEX");
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
 
@@ -885,7 +885,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlGenericMSDAORA : ddlGeneric, Literal(schema), Literal(nodes[i].Value), "SEQUENCE");
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
 
@@ -895,7 +895,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlTypesMSDAORA : ddlTypes, Literal(schema), Literal(nodes[i].Value));
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
 
@@ -905,7 +905,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlGenericMSDAORA : ddlGeneric, Literal(schema), Literal(nodes[i].Value), "SYNONYM");
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
 
@@ -915,7 +915,7 @@ ODBC error was:
                 currentQuery = string.Format(useDdlMsdaOra ? ddlMaterializedViewsMSDAORA : ddlMaterializedViews, Literal(schema), Literal(nodes[i].Value));
                 using (IDbCommand command = connection.CreateCommand())
                 {
-                    command.CommandText = currentQuery = currentQuery; TryAddDdlToXml(command, xml);
+                    command.CommandText = currentQuery; TryAddDdlToXml(command, xml);
                 }
             }
         }
@@ -1089,7 +1089,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
 
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int refTypeIndex = reader.GetOrdinal("REFERENCED_TYPE");
@@ -1201,7 +1201,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(@"select * from all_triggers where owner='{0}' order by TRIGGER_NAME", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -1254,7 +1254,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(@"select * from all_trigger_cols where trigger_owner='{0}'", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -1333,7 +1333,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(synonymsQuery, Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -1455,7 +1455,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(procQuery, Literal(schema), Util.GetDetail(detail, DocumentDetail.Package) ? "PACKAGE" : "IMPOSSIBLE_TYPE");
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -1515,7 +1515,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(overloadedProcsQuery, Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
 
                 using (IDataReader reader = command.ExecuteReader())
                 {
@@ -1549,7 +1549,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(@"select * from all_types where owner='{0}' order by OWNER, TYPE_NAME", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -1580,7 +1580,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(@"select * from ALL_TYPE_ATTRS where owner='{0}'", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -1609,7 +1609,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(@"select * from ALL_TYPE_METHODS where owner='{0}'", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
 
                 {
@@ -1642,7 +1642,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(@"select * from all_indexes where owner='{0}' and table_type='TABLE' order by OWNER, INDEX_NAME", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -1707,7 +1707,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(@"select * from all_ind_columns where index_owner='{0}'", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -1744,7 +1744,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(@"select * from ALL_IND_PARTITIONS where INDEX_OWNER='{0}'", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int nfields = reader.FieldCount;
@@ -2026,7 +2026,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(tablesQuery, Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -2077,7 +2077,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(viewsQuery, Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int fieldCount = reader.FieldCount;
@@ -2112,7 +2112,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             currentQuery = string.Format(@"select * from ALL_TAB_PARTITIONS where TABLE_OWNER='{0}'", Literal(schema));
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
                     int nfields = reader.FieldCount;
@@ -2208,7 +2208,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             {
                 try
                 {
-                    command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                    command.CommandText = currentQuery; command.CommandTimeout = timeout;
                     using (IDataReader reader = command.ExecuteReader())
                     {
                         while (reader.Read())
@@ -2227,7 +2227,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
 
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
 
@@ -2246,7 +2246,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
 
             using (IDbCommand command = connection.CreateCommand())
             {
-                command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                command.CommandText = currentQuery; command.CommandTimeout = timeout;
                 using (IDataReader reader = command.ExecuteReader())
                 {
 
@@ -2272,7 +2272,7 @@ and REFERENCED_TYPE!='NON-EXISTENT'", Literal(schema));
             {
                 try
                 {
-                    command.CommandText = currentQuery = currentQuery; command.CommandTimeout = timeout;
+                    command.CommandText = currentQuery; command.CommandTimeout = timeout;
 
                     using (IDataReader reader = command.ExecuteReader())
                     {
