@@ -324,7 +324,7 @@ namespace Syrenor.SqlSpec
                 Database db = (Database)mo;
                 // Bytes are divided by 1048576 to give MB. With the "#.##" format, 5767168 bytes
                 // becomes "5.5", and zero becomes an empty string.
-                el.SetAttribute("EstimatedSizeMB", ((double)(db.EstimatedSize / 1048576.0)).ToString("#.##"));// converts to MB
+                el.SetAttribute("EstimatedSizeMB", (db.EstimatedSize / 1048576.0).ToString("#.##"));// converts to MB
             }
             el.SetAttribute("Name", mo.Name);
             el.SetAttribute("ID", mo.ID);
@@ -347,7 +347,7 @@ namespace Syrenor.SqlSpec
             {
                 MeasureGroup mg = (MeasureGroup)mo;
                 el.SetAttribute("EstimatedRows", mg.EstimatedRows.ToString());
-                el.SetAttribute("EstimatedSizeMB", ((double)(mg.EstimatedSize / 1048576.0)).ToString("#.##"));// converts to MB
+                el.SetAttribute("EstimatedSizeMB", (mg.EstimatedSize / 1048576.0).ToString("#.##"));// converts to MB
             }
 
             if (!isServerDatabase)

@@ -1285,7 +1285,7 @@ where 1=1 {0}", omitSystemObjects ? "and t.udt_schema not in ('information_schem
                                         int len = bytes.Length > maxCharsForSampleRowCell / 2 ? maxCharsForSampleRowCell / 2 : bytes.Length;
 
                                         for (int k = 0; k < len; k++)
-                                            value += ((byte)bytes[k]).ToString("X2");
+                                            value += bytes[k].ToString("X2");
                                     }
                                     else
                                     {

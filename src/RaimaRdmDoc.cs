@@ -1226,7 +1226,7 @@ where st2.dbid={0}", databaseId);
             }
             finally
             {
-                ((IDisposable)command).Dispose();
+                command.Dispose();
             }
             // Set last, so the root name reflects any choice made from a comma-separated list.
             xml.DocumentElement.SetAttribute("name", DatabaseName);
