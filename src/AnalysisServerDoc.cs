@@ -100,7 +100,7 @@ namespace Syrenor.SqlSpec
                 if (string.Compare(db.Name, server.ConnectionInfo.Catalog, true) == 0)
                 {
                     XmlDocument xml = GetXmlForDatabase(server, db);
-                    // This overwrites the currentTime set at line 112 with the time the whole
+                    // This overwrites the currentTime set in GetXmlForDatabase with the time the whole
                     // build finished.
                     xml.DocumentElement.SetAttribute("currentTime", DateTime.Now.ToString());
                     if (parseXmlComments)
@@ -159,7 +159,7 @@ namespace Syrenor.SqlSpec
 
         void FetchSpecialDependencies(XmlDocument xml)
         {
-            // These XPaths read the scripted Database element copied under the root at line 111,
+            // These XPaths read the scripted Database element copied under the root in GetXmlForDatabase,
             // not the per-object elements added by FetchProperties.
             XmlNodeList cubeDims = xml.SelectNodes("/database/Database/Cubes/Cube/Dimensions/Dimension");
             for (int i = 0; i < cubeDims.Count ; i++)
@@ -316,7 +316,7 @@ namespace Syrenor.SqlSpec
             bool isServerDatabase = mo is Database;
             // A Database writes its properties onto the root element. Every other major object
             // gets a new element named after its AMO type, such as Cube or MeasureGroup, and that
-            // element is appended at line 284.
+            // element is appended at the end of this method.
             XmlElement el = isServerDatabase ? xml.DocumentElement : xml.CreateElement(mo.GetType().Name);
 
             if (mo is Database)
@@ -402,7 +402,7 @@ namespace Syrenor.SqlSpec
             }
             Hashtable references = new Hashtable();
             // For references the direction is reversed: the referenced object is the owner and mo
-            // is the dependent. The duplicate check at line 353 therefore swaps the pairs to
+            // is the dependent. The duplicate check below therefore swaps the pairs to
             // match.
             mo.GetReferences(references, false);
             foreach (object key in references.Keys)
