@@ -449,8 +449,8 @@ namespace Syrenor.SqlSpec
             string objName = mo.Name;
             // Files are named "type.name.xml" within the server/database folder, so a later object
             // with the same type and name overwrites an earlier file.
-            string free = Path.Combine(outputDirectoryPlusServerDatabaseName, String.Format("{0}.{1}.xml", Util.FixUpFileName(xtype), Util.FixUpFileName(objName)));
-            using (XmlTextWriter writer = new XmlTextWriter(free, Encoding.UTF8))
+            string scriptFile = Path.Combine(outputDirectoryPlusServerDatabaseName, String.Format("{0}.{1}.xml", Util.FixUpFileName(xtype), Util.FixUpFileName(objName)));
+            using (XmlTextWriter writer = new XmlTextWriter(scriptFile, Encoding.UTF8))
             {
                 writer.Formatting = System.Xml.Formatting.Indented;
                 writer.Indentation = 2;
@@ -458,7 +458,7 @@ namespace Syrenor.SqlSpec
                 // definition.
                 scripter.ScriptCreate(new MajorObject[] {mo}, writer, false);
             }
-            return free;
+            return scriptFile;
         }
 
         private void FetchSchema(DataSet ds, XmlElement e, XmlDocument xml, string dataSourceViewName)
