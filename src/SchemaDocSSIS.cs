@@ -32,17 +32,11 @@ namespace Syrenor.SqlSpec
             this.platform = Syrenor.Visible.Platform.IntegrationServer;
             this.ServerName = serverName;
             this.usePackageStore = usePackageStore;
-            if (usePackageStore)
-            {
-                this.ssisServerName = (serverName.Contains("\\") ? serverName.Substring(0, serverName.IndexOf("\\")) : serverName);
-            }
-            else
-            {
-                // Outside the package store the name is cut back to the machine, so "SRV\INST"
-                // becomes "SRV". ssisServerName is then used only for GetServerInfo and the
-                // exclude check, while ServerName is still used to list and load packages.
-                this.ssisServerName = (serverName.Contains("\\") ? serverName.Substring(0, serverName.IndexOf("\\")) : serverName);
-            }
+            // The name is cut back to the machine, so "SRV\INST" becomes "SRV": the package store
+            // is a per-machine service. Outside the package store ssisServerName is used only for
+            // GetServerInfo and the exclude check, while ServerName is still used to list and load
+            // packages.
+            this.ssisServerName = (serverName.Contains("\\") ? serverName.Substring(0, serverName.IndexOf("\\")) : serverName);
         }
 
         private bool usePackageStore = true;
