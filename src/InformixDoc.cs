@@ -929,13 +929,17 @@ FROM sysprocedures order by procname";
                 int typeOrd = reader.GetOrdinal("constrtype");
                 int constrIdOrd = reader.GetOrdinal("constrid");
                 int checkTextOrd = reader.GetOrdinal("checktext");
+                // Rows come ordered by constrid, so the further text rows of a check follow the
+                // row that made its element.
+                XmlElement previous = null;
+                object previousId = null;
                 while (reader.Read())
                 {
-                    XmlElement existing = (XmlElement)xml.SelectSingleNode(string.Format("/database/table/constraint[@constrid={0}]", Convert.ToInt32(reader.GetValue(constrIdOrd))));
-                    if (existing != null)
+                    object constrId = reader.GetValue(constrIdOrd);
+                    if (previous != null && constrId.Equals(previousId))
                     {
                         if (!reader.IsDBNull(checkTextOrd))
-                            existing.SetAttribute("checktext", existing.GetAttribute("checktext") + reader.GetString(checkTextOrd));
+                            previous.SetAttribute("checktext", previous.GetAttribute("checktext") + reader.GetString(checkTextOrd));
                         continue;
                     }
 
@@ -946,6 +950,8 @@ FROM sysprocedures order by procname";
                     string tableName = reader.GetString(0);
                     xml.SelectSingleNode(
                         string.Format("/database/table[@tabname={0}]", Util.FixStringForXpathAttribute(tableName))).AppendChild(elem);
+                    previous = elem;
+                    previousId = constrId;
                 }
             }
 
